@@ -36,14 +36,20 @@ namespace UnityEngine
 		/// <summary>Every URL passed to Application.OpenURL.</summary>
 		public static readonly List<string> OpenedUrls = new List<string>();
 
-		/// <summary>Empties the scene and resets the clock, input and records (for tests).</summary>
+		/// <summary>Loads an empty scene: destroys every object that DontDestroyOnLoad did not keep, and clears input and records.</summary>
 		public static void Reset()
 		{
-			foreach (var o in objects) o.destroyed = true;
-			objects.Clear(); destroyQueue.Clear(); invokes.Clear(); coroutines.Clear(); touching.Clear(); pending.Clear();
-			frameEvents.Clear(); Drawn = new List<DrawnItem>(); OpenedUrls.Clear(); AudioSource.Played.Clear();
-			Time.Reset(); mouseHeld = false;
+			foreach (var o in objects.Where(o => !Root(o).persistent).ToArray()) foreach (var c in o.components) c.destroyed = true;
+			foreach (var o in objects.Where(o => !Root(o).persistent).ToArray()) o.destroyed = true;
+			objects.RemoveAll(o => o.destroyed);
+			foreach (var o in objects) o.transform.children.RemoveAll(c => c.destroyed);
+			invokes.RemoveAll(i => i.owner.destroyed); coroutines.RemoveAll(c => c.owner.destroyed);
+			destroyQueue.Clear(); touching.Clear(); pending.Clear(); frameEvents.Clear();
+			Drawn = new List<DrawnItem>(); OpenedUrls.Clear(); AudioSource.Played.Clear();
+			Time.timeScale = 1f; mouseHeld = false;
 		}
+
+		static GameObject Root(GameObject o) { return o.transform.parent == null ? o : Root(o.transform.parent.gameObject); }
 
 		internal static void Register(GameObject o) { objects.Add(o); }
 		internal static IEnumerable<GameObject> Objects() { return objects.Where(o => !o.destroyed).ToArray(); }

@@ -25,7 +25,6 @@ namespace UnityEngine
 			unscaledDeltaTime = dt; unscaledTime += dt;
 			deltaTime = dt * scale; time += deltaTime;
 		}
-		internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; frameCount = 0; scale = 1f; }
 	}
 
 	public static class Screen
