@@ -238,7 +238,10 @@ namespace UnityEngine {
 		public bool mute { get; set; }
 		public bool isPlaying { get; private set; }
 		public void Play() { if (clip == null) return; isPlaying = true; Played.Add(clip.name); }
-		public void Stop() => isPlaying = false;
+		public void Stop() { isPlaying = false; paused = false; }
+		bool paused;
+		public void Pause() { if (isPlaying) { isPlaying = false; paused = true; } }
+		public void UnPause() { if (paused) { isPlaying = true; paused = false; } }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1) { if (clip != null) Played.Add(clip.name); }
 	}
 
