@@ -17,6 +17,8 @@ namespace DORDETEC {
 		private static LoadStates loadState = LoadStates.NotLoaded;
 		/// Current state of logging into the Gaming backend.
 		public static LoadStates LoadState { get { return loadState; } }
+		/// True once the backend is logged in and loaded.
+		public static bool IsLoaded { get { return loadState == LoadStates.Loaded; } }
 		/// Broadcast when Gaming's backend state has changed; receives parameter of new LoadState.
 		public static event Action<LoadStates> LoadStateChanged;
 		/// Information about the user. Only populated when LoginState is LoggedIn.

@@ -36,11 +36,11 @@ namespace UnityEngine
 		/// <summary>Every URL passed to Application.OpenURL.</summary>
 		public static readonly List<string> OpenedUrls = new List<string>();
 
-		/// <summary>Loads an empty scene: destroys every object that DontDestroyOnLoad did not keep, and clears input and records.</summary>
+		/// <summary>Loads an empty scene: destroys every scene object that DontDestroyOnLoad did not keep (assets stay), and clears input and records.</summary>
 		public static void Reset()
 		{
-			foreach (var o in objects.Where(o => !Root(o).persistent).ToArray()) foreach (var c in o.components) c.destroyed = true;
-			foreach (var o in objects.Where(o => !Root(o).persistent).ToArray()) o.destroyed = true;
+			foreach (var o in objects.Where(o => !Root(o).persistent && !Root(o).isAsset).ToArray()) foreach (var c in o.components) c.destroyed = true;
+			foreach (var o in objects.Where(o => !Root(o).persistent && !Root(o).isAsset).ToArray()) o.destroyed = true;
 			objects.RemoveAll(o => o.destroyed);
 			foreach (var o in objects) o.transform.children.RemoveAll(c => c.destroyed);
 			invokes.RemoveAll(i => i.owner.destroyed); coroutines.RemoveAll(c => c.owner.destroyed);
