@@ -1,6 +1,4 @@
 using UnityEngine;
-using RectEx = UIUtility.RectEx;
-using ScreenExt = UIUtility.ScreenExt;
 
 public class Menu : MonoBehaviour
 {
@@ -102,7 +100,7 @@ public class Menu : MonoBehaviour
         return DrawControl(GetAnchoredBounds(anchor, control), anim, control, toff, allowClick);
     }
 
-    protected bool DrawControl(Rect rect, StackedAnimation anim, UIControl control, float toff, bool allowClick = false)
+    protected bool DrawControl(Rect rect, StackedAnimation anim, UIControl control, float toff = 0, bool allowClick = false)
     {
         if (control == null) return false;
 
@@ -120,7 +118,7 @@ public class Menu : MonoBehaviour
         return clicked;
     }
 
-    protected BoundAnimationResults WithAnimation(Rect rect, StackedAnimation anim, float toff)
+    protected BoundAnimationResults WithAnimation(Rect rect, StackedAnimation anim, float toff = 0)
     {
         if (anim == null) return new BoundAnimationResults(rect);
 
@@ -140,6 +138,11 @@ public class Menu : MonoBehaviour
         public float Alpha { get { return Results.Alpha; } }
         private bool isVisible;
         public bool IsVisible { get { return isVisible; } }
+
+        // foreach runs its body once when visible, then disposes.
+        public BoundAnimationResults GetEnumerator() { return this; }
+        public AnimationResults Current { get { return Results; } }
+        public bool MoveNext() { bool visible = isVisible; isVisible = false; return visible; }
 
         private bool hasBound;
         private UIUtility.GUIAlpha alpha;

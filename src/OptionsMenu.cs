@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using RectEx = UIUtility.RectEx;
 using Group = UIUtility.Group;
-using ScreenExt = UIUtility.ScreenExt;
 
 [Serializable]
 public class WindowContents

@@ -1,9 +1,5 @@
 using UnityEngine;
-using ButtonState = UIResources.ButtonState;
-using Easing = Easings.Functions;
-using RectEx = UIUtility.RectEx;
 using Group = UIUtility.Group;
-using ScreenExt = UIUtility.ScreenExt;
 
 public class Overlay : Menu
 {
@@ -70,7 +66,7 @@ public class Overlay : Menu
                             int fr = UnlocksManager.FruitCurrency;
                             var emc = Manager.CurrentMenu as EndGameUI_New;
                             if (emc != null)
-                                fr -= Mathf.RoundToInt(Easings.Functions.PowerOut(emc.GameFruit, 0, 2, emc.FruitCountLerp));
+                                fr -= Mathf.RoundToInt(Easing.PowerOut(emc.GameFruit, 0, 2, emc.FruitCountLerp));
 
                             fruitCurrencyContent.text = fr.ToString();
                             Vector2 size = FruitCurrencyStyle.CalcSize(fruitCurrencyContent);
@@ -134,7 +130,7 @@ public class Overlay : Menu
             Rect pb = new Rect(5, 5, 64, 64);
             // Eases from 0 (home icon) to 1 (pause icon) as play begins. The two icons cross-fade
             // while rotating 90 degrees.
-            float hdartall = Easings.Functions.PowerInOut(0, 1, 3, inGameLerp);
+            float hdartall = Easing.PowerInOut(0, 1, 3, inGameLerp);
             if (UIResources.DrawButton(pb))
             {
                 // The order of these checks matters. Tap-to-break and pause are checked before the

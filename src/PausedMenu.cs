@@ -1,6 +1,4 @@
 using UnityEngine;
-using RectEx = UIUtility.RectEx;
-using ScreenExt = UIUtility.ScreenExt;
 
 public class PausedMenu : ContentMenu, IDialog
 {

@@ -24,7 +24,7 @@ public class UIResources : MonoBehaviour
     /// </summary>
     private GUIContent tmpTxtLabel = new GUIContent();
 
-    public bool DrawButton(Rect rect, Texture2D icon, float iconPadding = 0, bool enableInput = true, float selected = 0)
+    public bool DrawButton(Rect rect, Texture2D icon = null, float iconPadding = 0, bool enableInput = true, float selected = 0)
     {
         return DrawButton(rect, icon, (GUIContent)null, iconPadding, enableInput, selected);
     }
@@ -106,7 +106,7 @@ public class UIResources : MonoBehaviour
     /// Draws an optional icon followed by text, centred horizontally, over a faded white panel;
     /// enabled only dims the text and never blocks the click.
     /// </summary>
-    public bool FramedButton(Rect rect, Texture2D icon, string text, UIStyle textStyle, bool enabled)
+    public bool FramedButton(Rect rect, Texture2D icon, string text, UIStyle textStyle, bool enabled = true)
     {
         if (textStyle == null) textStyle = LabelFont;
 
