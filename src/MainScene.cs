@@ -9,6 +9,7 @@ public class MainScene
 	public Camera Camera;
 	public Social Social;
 	public DORDETEC.GamingConfig GamingConfig;
+	public AdvertManager Adverts;
 
 	public static MainScene Build()
 	{
@@ -16,6 +17,7 @@ public class MainScene
 		scene.Camera = new GameObject("Main Camera").AddComponent<Camera>();
 		scene.Camera.transform.position = new Vector3(0f, 2f, -20f);
 		BuildSocial(scene);
+		BuildAds(scene);
 		return scene;
 	}
 
@@ -35,6 +37,12 @@ public class MainScene
 		Resources.Register("DORDETEC/GamingConfig", config.gameObject);
 		scene.GamingConfig = config;
 		scene.Social = new GameObject("Social").AddComponent<Social>();
+	}
+
+	/// <summary>The rewarded-video manager.</summary>
+	static void BuildAds(MainScene scene)
+	{
+		scene.Adverts = new GameObject("Adverts").AddComponent<AdvertManager>();
 	}
 
 	static DORDETEC.GamingConfig.Achievement Achievement(string id, int target)
