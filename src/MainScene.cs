@@ -10,6 +10,13 @@ public class MainScene
 	public Social Social;
 	public DORDETEC.GamingConfig GamingConfig;
 	public AdvertManager Adverts;
+	public MenuManager Menus;
+	public UIResources UIResources;
+	public SoundPlayer SoundPlayer;
+	public MusicPlayer MusicPlayer;
+	public PausedMenu PausedMenu;
+	/// <summary>Inactive dialog templates: a yes/no question and a notice with one button.</summary>
+	public ConfirmationButtons ConfirmationDialog, InformationDialog;
 
 	public static MainScene Build()
 	{
@@ -18,6 +25,8 @@ public class MainScene
 		scene.Camera.transform.position = new Vector3(0f, 2f, -20f);
 		BuildSocial(scene);
 		BuildAds(scene);
+		BuildSound(scene);
+		BuildMenus(scene);
 		return scene;
 	}
 
@@ -48,5 +57,79 @@ public class MainScene
 	static DORDETEC.GamingConfig.Achievement Achievement(string id, int target)
 	{
 		return new DORDETEC.GamingConfig.Achievement { AchievementId = id, TargetValue = target, GooglePlayId = id, IOSGameCenterId = id };
+	}
+
+	static void BuildSound(MainScene scene)
+	{
+		scene.SoundPlayer = new GameObject("SoundPlayer").AddComponent<SoundPlayer>();
+		scene.MusicPlayer = new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
+		scene.MusicPlayer.MenuMusic = new AudioClip("menu music");
+		scene.MusicPlayer.GameplayMusic = new AudioClip("gameplay music");
+		new GameObject("SoundSourcePool").AddComponent<SoundSourcePool>();
+	}
+
+	public static SoundGenerator Sound(string clip)
+	{
+		var sound = ScriptableObject.CreateInstance<SoundGenerator>();
+		sound.name = clip;
+		sound.Clips = new[] { new AudioClip(clip) };
+		sound.MinPitch = 0.95f;
+		sound.MaxPitch = 1.05f;
+		return sound;
+	}
+
+	public static UIStyle Style(string name, int fontSize, Texture2D background = null)
+	{
+		var style = ScriptableObject.CreateInstance<UIStyle>();
+		style.name = name;
+		style.Style.fontSize = fontSize;
+		style.Style.normal.textColor = Color.white;
+		style.Style.normal.background = background;
+		return style;
+	}
+
+	/// <summary>
+	/// The menu manager with the shared UI resources, and the menus it shows. Menus draw their
+	/// buttons as a frame, an icon and a label; textures are named after what they show.
+	/// </summary>
+	static void BuildMenus(MainScene scene)
+	{
+		var go = new GameObject("Menus");
+		var res = go.AddComponent<UIResources>();
+		res.WindowFrame = Style("WindowFrame", 24, new Texture2D(64, 64) { name = "window" });
+		res.LabelFont = Style("LabelFont", 16);
+		res.ItemFrame = Style("ItemFrame", 16, new Texture2D(64, 64) { name = "frame" });
+		res.WhitePanel = Style("WhitePanel", 16, new Texture2D(16, 16) { name = "panel" });
+		res.ItemSelected = Style("ItemSelected", 16, new Texture2D(64, 64) { name = "selected frame" });
+		res.ButtonClick = Sound("click");
+		scene.UIResources = res;
+		scene.Menus = go.AddComponent<MenuManager>();
+		scene.Menus.DefaultResources = res;
+
+		var paused = new GameObject("PausedMenu").AddComponent<PausedMenu>();
+		paused.transform.parent = go.transform;
+		paused.MenuButton = new Texture2D(128, 128) { name = "home" };
+		paused.ResumeButton = new Texture2D(128, 128) { name = "play" };
+		paused.DimBackground = new Texture2D(4, 4) { name = "dim" };
+		paused.LabelContent = new GUIContent("paused");
+		paused.LabelFont = Style("PausedFont", 48);
+		paused.MusicPlayer = scene.MusicPlayer;
+		scene.PausedMenu = paused;
+
+		scene.ConfirmationDialog = Dialog(go, "ConfirmationButtons", new GUIContent("yes", new Texture2D(128, 128) { name = "tick" }), new GUIContent("no", new Texture2D(128, 128) { name = "cross" }));
+		scene.InformationDialog = Dialog(go, "InformationButtons", new GUIContent("ok", new Texture2D(128, 128) { name = "tick" }), new GUIContent());
+	}
+
+	static ConfirmationButtons Dialog(GameObject parent, string name, GUIContent confirm, GUIContent cancel)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		go.transform.parent = parent.transform;
+		var dialog = go.AddComponent<ConfirmationButtons>();
+		dialog.ConfirmContent = confirm;
+		dialog.CancelContent = cancel;
+		dialog.Description = new GUIContent("");
+		dialog.DescriptionText = Style("DescriptionFont", 20);
+		return dialog;
 	}
 }

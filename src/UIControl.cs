@@ -17,15 +17,17 @@ public abstract class UIControl : MonoBehaviour
     }
 
     /// <summary>
-    /// True on the MouseUp that lands inside rect, so a tap counts once. A press inside rect marks
-    /// GUIUtility.hotControl until the release, telling screen-tap handlers the GUI took it. The
-    /// event is not used up, so overlapping checks all see it.
+    /// True on the MouseUp that lands inside rect. The release is then used up, so a tap is taken
+    /// by one control only, the first drawn. A press inside rect marks GUIUtility.hotControl until
+    /// the release, telling screen-tap handlers the GUI took it.
     /// </summary>
     public static bool IsClicked(Rect rect)
     {
         Event e = Event.current;
         if (e.type == EventType.MouseDown && rect.Contains(e.mousePosition)) GUIUtility.hotControl = 1;
-        return e.type == EventType.MouseUp && rect.Contains(e.mousePosition);
+        if (e.type != EventType.MouseUp || !rect.Contains(e.mousePosition)) return false;
+        e.Use();
+        return true;
     }
 
     public static bool IsMouseOver(Rect rect)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +38,47 @@ public class UiTests
 		grid.Cell();
 		Assert.Equal(new Rect(50, 0, 50, 50), (Rect)grid.Cell());
 		Assert.Equal(new Rect(200, 50, 50, 50), (Rect)grid.Cell(4, 1));
+	}
+}
+
+public class AnimationTests
+{
+	[Theory]
+	[InlineData(0.5f, 0f, 0f)]     // held at the start during the stack's delay
+	[InlineData(2.7f, 0f, 0.5f)]   // offset 2 waits 2 s, then half of the 0.4 s
+	[InlineData(9f, 0f, 1f)]
+	[InlineData(9f, 1f, 1f)]
+	public void StackedAnimationWaitsForDelayAndOffset(float time, float easedAt, float alpha)
+	{
+		var anim = new AlphaAnimation(0f, 1f) + new PanAnimation(new Vector2(0, 100), Vector2.zero) { EasingFunction = x => easedAt };
+		anim.Delay = 0.5f;
+		var res = anim.Animate(new Rect(0, 0, 10, 10), time, 2f);
+		Assert.Equal(alpha, res.Alpha, 2);
+		// Easing is skipped at the end, so the pan always finishes at its end offset.
+		Assert.Equal(alpha == 1f ? 5f : 105f, res.Rect.center.y, 3);
+	}
+
+	[Theory]
+	[InlineData(-1f, 2f)]
+	[InlineData(0f, 2f)]
+	[InlineData(1f, 6f)]
+	[InlineData(2f, 6f)]
+	public void EasingsStartAtFromAndEndOnTo(float t, float expected)
+	{
+		Assert.Equal(expected, Easing.PowerIn(2, 6, 3, t), 4);
+		Assert.Equal(expected, Easing.PowerOut(2, 6, 3, t), 4);
+		Assert.Equal(expected, Easing.PowerInOut(2, 6, 3, t), 4);
+		Assert.Equal(expected, Easing.BackEase(2, 6, 1, t), 4);
+		Assert.Equal(expected, Easing.BubbleEase(2, 6, 1, 3, t), 4);
+	}
+
+	[Fact]
+	public void PowerEaseLandsExactlyOnTheTarget()
+	{
+		float v = 0;
+		for (int i = 0; i < 100 && v != 100; i++) v = Easing.PowerEase(v, 100, 2, 0.5f);
+		Assert.Equal(100f, v);
+		Assert.True(Easing.BackEase(0, 1, 1, 0.8f) > 1f);
 	}
 }
 
@@ -147,5 +189,133 @@ public class SoundTests
 		sound.Clips = new[] { new AudioClip("pop") };
 		for (int i = 0; i < 10; i++) Assert.True(sound.Play(Vector3.one, 0.5f));
 		Assert.Equal(10, AudioSource.Played.Count);
+	}
+}
+
+public class MenuTests
+{
+	class Recorder : Menu
+	{
+		public static List<string> Log = new List<string>();
+		public bool Back;
+		public override void Activate() { Log.Add(name + " on " + Manager.LastNavigationDirection); base.Activate(); }
+		public override void Deactivate() { Log.Add(name + " off " + Manager.LastNavigationDirection); base.Deactivate(); }
+		public override void Removed() { Log.Add(name + " removed"); }
+		public override bool OverrideBack() { return Back; }
+	}
+
+	class Dialog : Recorder, IDialog { }
+
+	static T Add<T>(string name) where T : Recorder { return new GameObject(name).AddComponent<T>(); }
+
+	static MenuManager Manager()
+	{
+		Scene.Empty();
+		Recorder.Log.Clear();
+		return new GameObject("Menus").AddComponent<MenuManager>();
+	}
+
+	[Fact]
+	public void PushAndPopReportStatesAndDirection()
+	{
+		var menus = Manager();
+		Recorder a = Add<Recorder>("a"), b = Add<Recorder>("b");
+		menus.GotoMenu(a);
+		menus.GotoMenu(b);
+		Assert.Equal(MenuStates.Inactive, menus.GetMenuState(a));
+		Assert.Equal(MenuStates.Active, menus.GetMenuState<Recorder>());
+		menus.PopMenu();
+		Assert.Same(a, menus.CurrentMenu);
+		Assert.Equal(MenuStates.Closing, menus.GetMenuState(b));
+		Scene.Run(2f);
+		Assert.Equal(MenuStates.Removed, menus.GetMenuState(b));
+		Assert.Equal(new[] { "a on Forward", "a off Forward", "b on Forward", "b off Back", "a on Back", "b removed" }, Recorder.Log);
+	}
+
+	[Fact]
+	public void HoldAppliesGroupedChangesOnceAtTheEnd()
+	{
+		var menus = Manager();
+		Recorder a = Add<Recorder>("a"), b = Add<Recorder>("b"), c = Add<Recorder>("c");
+		menus.GotoMenu(a);
+		menus.GotoMenu(b);
+		menus.GotoMenu(c);
+		Recorder.Log.Clear();
+		using (menus.Hold())
+		{
+			menus.PopMenu(2);
+			Assert.Same(a, menus.CurrentMenu);
+			menus.GotoMenu(b);
+			Assert.Empty(Recorder.Log.FindAll(l => !l.EndsWith("removed")));
+		}
+		// b left the stack and came back: it is removed, then opened afresh.
+		Assert.Equal(new[] { "b removed", "c off Forward", "b on Forward" }, Recorder.Log);
+		Assert.Equal(MenuStates.Closing, menus.GetMenuState(c));
+	}
+
+	[Fact]
+	public void AMenuCountsAsBeforeADialogUntilTheDialogHasClosed()
+	{
+		var menus = Manager();
+		var a = Add<Recorder>("a");
+		var d = Add<Dialog>("d");
+		menus.GotoMenu(a);
+		menus.GotoMenu(d);
+		Assert.True(menus.IsBeforeDialog(a));
+		menus.PopMenu();
+		Assert.True(menus.IsBeforeDialog(a));
+		Scene.Run(2f);
+		Assert.False(menus.IsBeforeDialog(a));
+	}
+
+	[Theory]
+	[InlineData(false, "a")]
+	[InlineData(true, "b")]
+	public void BackPopsUnlessTheMenuTakesIt(bool overrideBack, string top)
+	{
+		var menus = Manager();
+		var a = Add<Recorder>("a");
+		var b = Add<Recorder>("b");
+		b.Back = overrideBack;
+		menus.GotoMenu(a);
+		menus.GotoMenu(b);
+		Engine.Key(KeyCode.Escape);
+		Engine.Step(Scene.FrameTime);
+		Engine.Key(KeyCode.Escape);
+		Engine.Step(Scene.FrameTime);
+		Assert.Equal(top, menus.CurrentMenu.name);
+	}
+
+	[Fact]
+	public void PauseStopsTimeAndMusicUntilResumed()
+	{
+		var scene = Scene.Start();
+		scene.Menus.GotoMenu(scene.PausedMenu);
+		Scene.Run(1f);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(scene.MusicPlayer.IsPaused);
+		Assert.NotNull(Engine.FindDrawn("paused"));
+		Scene.Click("resume");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(scene.MusicPlayer.IsPaused);
+		Assert.Equal(MenuStates.Closing, scene.Menus.GetMenuState(scene.PausedMenu));
+	}
+
+	[Theory]
+	[InlineData("yes", true)]
+	[InlineData("no", false)]
+	public void ConfirmationDialogAnswersAndGoesAway(string button, bool answer)
+	{
+		var scene = Scene.Start();
+		var results = new List<bool>();
+		var dialog = scene.ConfirmationDialog.Show(scene.Menus, results.Add, "sure?");
+		Scene.Run(1f);
+		Assert.NotNull(Engine.FindDrawn("sure?"));
+		Scene.Click(button);
+		Assert.Equal(new[] { answer }, results);
+		Assert.Equal(MenuStates.Closing, scene.Menus.GetMenuState(dialog));
+		Scene.Run(2f);
+		Assert.True(dialog == null);
+		Assert.Null(Engine.FindDrawn("sure?"));
 	}
 }

@@ -255,7 +255,7 @@ namespace UnityEngine
 			if (Serializable(t))
 			{
 				var copy = New(t);
-				foreach (var f in SerializedFields(t, false)) f.SetValue(copy, CopyValue(f.GetValue(value), map));
+				foreach (var f in t.Assembly == typeof(Engine).Assembly ? t.GetFields(BindingFlags.Instance | BindingFlags.Public) : SerializedFields(t, false)) f.SetValue(copy, CopyValue(f.GetValue(value), map));
 				return copy;
 			}
 			return value;

@@ -35,6 +35,7 @@ namespace UnityEngine
 		public void Use() { type = EventType.Used; }
 	}
 
+	[Serializable]
 	public class GUIContent
 	{
 		public string text;
