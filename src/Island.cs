@@ -321,7 +321,7 @@ public class Island : MonoBehaviour
                 if (node.Next == null)
                     continue;
 
-                Gizmos.color = node.Transition == PathTransition.Allowed ? Color.green : Color.red;
+                Gizmos.color = node.Transition == PathingNode.Transitions.Walk ? Color.green : Color.red;
                 Gizmos.matrix = Matrix4x4.identity;
                 Gizmos.DrawLine(node.Position + off, node.Next.Position + off);
             }

@@ -17,6 +17,11 @@ public class MainScene
 	public PausedMenu PausedMenu;
 	/// <summary>Inactive dialog templates: a yes/no question and a notice with one button.</summary>
 	public ConfirmationButtons ConfirmationDialog, InformationDialog;
+	public Water Water;
+	public IslandCollection IslandCollection;
+	public Island IslandPrefab;
+	public Island StartIsland;
+	public BiomeConfig Biome;
 
 	public static MainScene Build()
 	{
@@ -27,6 +32,7 @@ public class MainScene
 		BuildAds(scene);
 		BuildSound(scene);
 		BuildMenus(scene);
+		BuildIslands(scene);
 		return scene;
 	}
 
@@ -131,5 +137,44 @@ public class MainScene
 		dialog.Description = new GUIContent("");
 		dialog.DescriptionText = Style("DescriptionFont", 20);
 		return dialog;
+	}
+
+	static T Make<T>(string name, Transform parent = null) where T : Component
+	{
+		var o = new GameObject(name);
+		if (parent != null) o.transform.parent = parent;
+		return o.AddComponent<T>();
+	}
+
+	/// <summary>The water line, the island prefab and biome, and the collection with the permanent start island.</summary>
+	static void BuildIslands(MainScene scene)
+	{
+		var water = new GameObject("Water");
+		water.transform.position = new Vector3(0f, -2f, 0f);
+		scene.Water = water.AddComponent<Water>();
+
+		scene.Biome = Make<BiomeConfig>("Biome");
+		scene.Biome.BlockMaterial = new Material(Shader.Find("Island/Block")) { name = "block" };
+		scene.Biome.GrassMaterial = new Material(Shader.Find("Island/Grass")) { name = "grass" };
+		scene.Biome.GrassEdgeMaterial = new Material(Shader.Find("Island/GrassEdge")) { name = "grass edge" };
+
+		var prefab = Engine.Prefab("Island");
+		scene.IslandPrefab = prefab.AddComponent<Island>();
+		scene.IslandPrefab.Biome = scene.Biome;
+		prefab.AddComponent<MeshFilter>();
+		prefab.AddComponent<MeshRenderer>();
+		prefab.AddComponent<IslandVisual>();
+
+		scene.IslandCollection = Make<IslandCollection>("Islands");
+		scene.IslandCollection.UnloadDistance = 40f;
+
+		// The start island runs from x -20 to 10 at height 0.
+		var builder = Make<IslandBuilder>("Start Island Builder");
+		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.AddSurfaceVertex(0, 0);
+		builder.AddSurfaceVertex(30, 0);
+		scene.StartIsland = builder.Finish(new Vector2(-20f, 0f)).Island;
+		scene.StartIsland.IsPermanent = true;
+		scene.IslandCollection.Add(scene.StartIsland);
 	}
 }
