@@ -45,7 +45,6 @@ public class GameManager : MonoBehaviour
 		if (InGameUI != null) { OnFruit += InGameUI.Game_OnFruit; }
 
 		LoadSelectedAnimal();
-		StartCage.Bind(Hero);
 	}
 
 	protected void Update()

@@ -22,6 +22,16 @@ public class MainScene
 	public Island IslandPrefab;
 	public Island StartIsland;
 	public BiomeConfig Biome;
+	public GameManager Game;
+	public UnlocksManager UnlocksManager;
+	public Animal Hero;
+	public Chef Chef;
+	public StartCage StartCage;
+	public Composer Composer;
+	public CameraManager CameraManager;
+	public BackdropManager Backdrop;
+	public Obstacle BramblePrefab, HivePrefab, CagePrefab, FruitPrefab, BubblePrefab, MagnetPrefab, MegaBoostPrefab, ScoreMultiplierPrefab;
+	public FollowerAnimal FollowerPrefab;
 
 	public static MainScene Build()
 	{
@@ -33,6 +43,8 @@ public class MainScene
 		BuildSound(scene);
 		BuildMenus(scene);
 		BuildIslands(scene);
+		BuildAnimals(scene);
+		BuildGame(scene);
 		return scene;
 	}
 
@@ -176,5 +188,362 @@ public class MainScene
 		scene.StartIsland = builder.Finish(new Vector2(-20f, 0f)).Island;
 		scene.StartIsland.IsPermanent = true;
 		scene.IslandCollection.Add(scene.StartIsland);
+	}
+
+	static AnimalVisuals VisualsPrefab(string name)
+	{
+		var prefab = Engine.Prefab(name);
+		var visuals = prefab.AddComponent<AnimalVisuals>();
+		visuals.Animator = prefab.AddComponent<Animator>();
+		visuals.RootBone = new GameObject("Root").transform;
+		visuals.RootBone.parent = prefab.transform;
+		return visuals;
+	}
+
+	static T ObstaclePrefab<T>(string name, float margin, Obstacle.Layers layer, float wobble, out Obstacle obstacle) where T : Component
+	{
+		var prefab = Engine.Prefab(name);
+		obstacle = prefab.AddComponent<Obstacle>();
+		obstacle.Margin = margin;
+		obstacle.Layer = layer;
+		obstacle.WobbleAmount = wobble;
+		return prefab.AddComponent<T>();
+	}
+
+	static T Trigger<T>(Component owner, Vector3 center, float size) where T : Collider
+	{
+		var collider = owner.gameObject.AddComponent<T>();
+		collider.isTrigger = true;
+		if (collider is SphereCollider sphere) { sphere.center = center; sphere.radius = size / 2f; }
+		if (collider is BoxCollider box) { box.center = center; box.size = new Vector3(size, size, 2f); }
+		return collider;
+	}
+
+	/// <summary>
+	/// The hero in its start cage, the chef, the game manager, the composer with its sequences and
+	/// tutorials, the obstacle, fruit, pickup, cage and follower prefabs, the camera rig and the
+	/// backdrop.
+	/// </summary>
+	static void BuildGame(MainScene scene)
+	{
+		// Prefabs placed on islands
+		var fruit = ObstaclePrefab<Fruit>("Fruit", 0.5f, Obstacle.Layers.Air, 0f, out scene.FruitPrefab);
+		Trigger<SphereCollider>(fruit, Vector3.zero, 1f);
+
+		var bramble = ObstaclePrefab<Bramble>("Bramble", 1f, Obstacle.Layers.Ground, 10f, out scene.BramblePrefab);
+		bramble.gameObject.AddComponent<DangerousObstacle>().Identifier = Animal.BrambleIdentifier;
+		Trigger<BoxCollider>(bramble, new Vector3(0f, 0.5f, 0f), 1f);
+		bramble.HitSound = Sound("bramble hit");
+		bramble.TrampleSound = Sound("bramble trample");
+		bramble.ThornsPrefab = Engine.Prefab("Thorns").AddComponent<Thorns>();
+		bramble.ThornsPrefab.LifeTime = 3f;
+		bramble.ThornsPrefab.ScaleOutTime = 0.5f;
+		foreach (var state in new[] { "Static", "Stretch", "Break" })
+		{
+			var model = new GameObject(state);
+			model.AddComponent<Animator>();
+			model.transform.parent = bramble.transform;
+		}
+		bramble.staticBramble = bramble.transform.Find("Static").gameObject;
+		bramble.stretchBramble = bramble.transform.Find("Stretch").gameObject;
+		bramble.breakBramble = bramble.transform.Find("Break").gameObject;
+
+		var bees = Engine.Prefab("Bees").AddComponent<Swarm>();
+		bees.Animator = bees.gameObject.AddComponent<Animator>();
+		bees.BuzzSource = bees.gameObject.AddComponent<AudioSource>();
+		bees.BuzzSound = Sound("buzz");
+		bees.Bees = new Transform[4];
+		for (int i = 0; i < bees.Bees.Length; i++) { bees.Bees[i] = new GameObject("Bee").transform; bees.Bees[i].parent = bees.transform; }
+		bees.ActiveBees = 3;
+		bees.LifeTime = 4f;
+		bees.MoveSpeed = 12f;
+
+		var hive = ObstaclePrefab<Hive>("Hive", 1f, Obstacle.Layers.Ground, 8f, out scene.HivePrefab);
+		hive.gameObject.AddComponent<DangerousObstacle>().Identifier = "Hive";
+		Trigger<BoxCollider>(hive, new Vector3(0f, 0.5f, 0f), 1f);
+		hive.Animator = hive.gameObject.AddComponent<Animator>();
+		hive.HitSound = Sound("hive hit");
+		hive.TrampleSound = Sound("hive trample");
+		hive.BeesPrefab = bees;
+		hive.HeadHivePrefab = Engine.Prefab("Head Hive").AddComponent<HeadHive>();
+		hive.HeadHivePrefab.LifeTime = 4f;
+		hive.HeadHivePrefab.ScaleOutTime = 0.5f;
+		var hiveVisuals = new GameObject("Visuals").transform;
+		hiveVisuals.parent = hive.transform;
+		new GameObject("HiveAnchor").transform.parent = hiveVisuals;
+		hive.HiveTopHalfRenderer = Make<MeshRenderer>("Top", hiveVisuals);
+		hive.HiveTopHalfRenderer.sharedMaterial = new Material(Shader.Find("Props")) { name = "hive" };
+		hive.HiveBottomHalfRenderer = Make<MeshRenderer>("Bottom", hiveVisuals);
+		var jumpOver = Make<JumpOverDetector>("Jump Over", hive.transform);
+		Trigger<BoxCollider>(jumpOver, new Vector3(0f, 3f, 0f), 2f);
+
+		var lion = VisualsPrefab("Lion Visuals");
+		var pig = VisualsPrefab("Pig Visuals");
+
+		var followerPrefab = Engine.Prefab("Follower");
+		var follower = followerPrefab.AddComponent<Follower>();
+		follower.SpeedConstant = 4f;
+		follower.SpeedDistanceFactor = 2f;
+		follower.JumpHeight = 1.5f;
+		follower.JumpDistance = 3f;
+		follower.WaterDip = 0.3f;
+		scene.FollowerPrefab = followerPrefab.AddComponent<FollowerAnimal>();
+		scene.FollowerPrefab.TiltRate = 10f;
+
+		var cage = ObstaclePrefab<Cage>("Cage", 1.5f, Obstacle.Layers.Ground, 0f, out scene.CagePrefab);
+		cage.gameObject.AddComponent<DangerousObstacle>().Identifier = "Cage";
+		Trigger<BoxCollider>(cage, new Vector3(0f, 0.75f, 0f), 1.5f);
+		cage.AnimalVisualsParent = new GameObject("Animal").transform;
+		cage.AnimalVisualsParent.parent = cage.transform;
+		cage.AnimalVisualsParent.localPosition = new Vector3(0f, 0.6f, 0f);
+		cage.AnimalVisualsPrefabs = new[] { lion, pig };
+		cage.CageAnimation = cage.gameObject.AddComponent<Animation>();
+		cage.FruitPrefabs = new[] { fruit };
+		cage.FollowerPrefab = scene.FollowerPrefab;
+		cage.HitSound = Sound("cage hit");
+		cage.TrampleSound = Sound("cage trample");
+
+		var bubble = ObstaclePrefab<BubblePickup>("Bubble", 0.5f, Obstacle.Layers.Air, 0f, out scene.BubblePrefab);
+		Trigger<SphereCollider>(bubble, Vector3.zero, 1f);
+		var magnet = ObstaclePrefab<Magnet>("Magnet", 0.5f, Obstacle.Layers.Air, 0f, out scene.MagnetPrefab);
+		Trigger<SphereCollider>(magnet, new Vector3(0f, 1f, 0f), 1f);
+		var megaBoost = ObstaclePrefab<MegaBoost>("Mega Boost", 0.5f, Obstacle.Layers.Air, 0f, out scene.MegaBoostPrefab);
+		megaBoost.Duration = 5f;
+		Trigger<SphereCollider>(megaBoost, new Vector3(0f, 1f, 0f), 1f);
+		var multiplier = ObstaclePrefab<ScoreMultiplier>("Score Multiplier", 0.5f, Obstacle.Layers.Air, 0f, out scene.ScoreMultiplierPrefab);
+		Trigger<SphereCollider>(multiplier, new Vector3(0f, 1f, 0f), 1f);
+
+		var objective = Engine.Prefab("Target").AddComponent<Objective>();
+		objective.AnimationRate = 2f;
+		objective.PickupSound = Sound("target");
+		Trigger<SphereCollider>(objective, Vector3.zero, 1.5f);
+
+		// The hero, in the start cage on the start island, and the chef asleep behind it
+		var hero = new GameObject("Hero");
+		hero.SetActive(false);
+		scene.Hero = hero.AddComponent<Animal>();
+		scene.Hero.Radius = 0.5f;
+		scene.Hero.IslandCollection = scene.IslandCollection;
+		scene.Hero.Water = scene.Water;
+		scene.Hero.CagedRotation = 20f;
+		scene.Hero.LandSound = Sound("land");
+		scene.Hero.JumpSound = Sound("jump");
+		scene.Hero.DashSound = Sound("dash");
+		scene.Hero.HitSound = Sound("hit");
+		hero.AddComponent<SphereCollider>().radius = 0.5f;
+		scene.Hero.RunStats = hero.AddComponent<StatCounter>();
+		scene.Hero.RunStats.Stats = new[] { new StatCounter.Stat("TargetsHit"), new StatCounter.Stat("BramblesSmashed"), new StatCounter.Stat("AnimalsRescued") };
+		scene.Hero.BubbleVisual = new GameObject("Bubble");
+		scene.Hero.BubbleVisual.transform.parent = hero.transform;
+		hero.SetActive(true);
+
+		scene.StartCage = Make<StartCage>("Start Cage");
+		scene.StartCage.transform.position = new Vector3(-4f, 0f, 0f);
+		scene.StartCage.AnimalParent = new GameObject("Animal").transform;
+		scene.StartCage.AnimalParent.parent = scene.StartCage.transform;
+		scene.StartCage.AnimalParent.localPosition = new Vector3(0f, 0.6f, 0f);
+		scene.StartCage.StartAnimationTime = 1f;
+		scene.StartCage.StartAnimationSpeed = 1f;
+		scene.StartCage.IdleAnimationSpeed = 1f;
+		scene.StartCage.SmashClip = new AudioClip("cage smash");
+		var cageAnimation = scene.StartCage.gameObject.AddComponent<Animation>();
+		cageAnimation.AddClip("start");
+		cageAnimation.AddClip("loop");
+
+		var chef = new GameObject("Chef");
+		chef.transform.position = new Vector3(-14f, 0f, 0f);
+		scene.Chef = chef.AddComponent<Chef>();
+		scene.Chef.Animator = chef.AddComponent<Animator>();
+		scene.Chef.WakeupDistance = 12f;
+		scene.Chef.Follower = chef.AddComponent<Follower>();
+		scene.Chef.Follower.enabled = false;
+		scene.Chef.Follower.IslandCollection = scene.IslandCollection;
+		scene.Chef.Follower.Water = scene.Water;
+		scene.Chef.Follower.SpeedConstant = 6f;
+		scene.Chef.Follower.SpeedDistanceFactor = 1f;
+		scene.Chef.Follower.SlowDownAfterTargetDies = true;
+		scene.Chef.Follower.SlowDownDeceleration = 10f;
+		scene.Chef.Follower.JumpHeight = 1.5f;
+		scene.Chef.Follower.JumpDistance = 4f;
+
+		// Level generation: three tutorial islands and a closing one, then random sequences
+		scene.Composer = Make<Composer>("Composer");
+		scene.Composer.Biomes = new[] { scene.Biome };
+		scene.Composer.IslandCollection = scene.IslandCollection;
+		scene.Composer.StartIsland = scene.StartIsland;
+		scene.Composer.SequenceTable = scene.Composer.gameObject.AddComponent<SequenceTable>();
+
+		var decorations = Make<DecorationTable>("Decorations", scene.Composer.transform);
+		decorations.Density = 0.25f;
+		decorations.Entries = new[]
+		{
+			new DecorationTable.Entry { Prefab = scene.FruitPrefab, Weight = 6f },
+			new DecorationTable.Entry { Prefab = scene.BramblePrefab, Weight = 2f },
+			new DecorationTable.Entry { Prefab = scene.HivePrefab, Weight = 0.5f },
+			new DecorationTable.Entry { Prefab = scene.CagePrefab, Weight = 0.5f },
+			new DecorationTable.Entry { Prefab = scene.MagnetPrefab, Weight = 0.2f },
+			new DecorationTable.Entry { Prefab = scene.MegaBoostPrefab, Weight = 0.2f },
+			new DecorationTable.Entry { Prefab = scene.ScoreMultiplierPrefab, Weight = 0.2f },
+		};
+
+		var islands = Make<Sequence>("Islands Sequence", scene.Composer.transform);
+		islands.GapMin = 2;
+		islands.GapMax = 4;
+		var islandBuilder = RandomIslandBuilder(scene, islands.transform, decorations);
+		islands.Elements = new[] { new Sequence.Element { Builder = islandBuilder }, new Sequence.Element { Builder = islandBuilder }, new Sequence.Element { Builder = islandBuilder } };
+
+		var skip = Make<SkipSequence>("Skip Sequence", scene.Composer.transform);
+		skip.GapMin = 9;
+		skip.GapMax = 11;
+		skip.Margin = 1f;
+		skip.MaxSpawns = 3;
+		skip.SpawnPrefab = scene.BubblePrefab;
+		skip.SpawnHeight = 1.5f;
+		var skipBuilder = RandomIslandBuilder(scene, skip.transform, decorations);
+		skip.Elements = new[] { new Sequence.Element { Builder = skipBuilder }, new Sequence.Element { Builder = skipBuilder } };
+
+		scene.Composer.SequenceTable.Sequences = new Sequence[] { islands, islands, skip };
+
+		var uiStyle = ScriptableObject.CreateInstance<UIStyle>();
+		var fruitTutorial = Tutorial<FruitTutorial>(scene, "Fruit Tutorial", uiStyle);
+		fruitTutorial.RequiredBoost = 1;
+		fruitTutorial.FruitPrefabs = new[] { fruit };
+		fruitTutorial.FruitChef = TutorialChef("Grab the fruit to fill your dash!");
+		var jumpTutorial = Tutorial<JumpingTutorial>(scene, "Jumping Tutorial", uiStyle);
+		jumpTutorial.RequiredObjectives = 1;
+		jumpTutorial.BramblePrefab = scene.BramblePrefab;
+		jumpTutorial.ObjectivePrefab = objective.transform;
+		jumpTutorial.Chef = TutorialChef("Tap the left side to jump to the target!");
+		var dashTutorial = Tutorial<DashingTutorial>(scene, "Dashing Tutorial", uiStyle);
+		dashTutorial.RequiredObstacles = 1;
+		dashTutorial.BramblePrefab = scene.BramblePrefab;
+		dashTutorial.FruitPrefabs = new[] { fruit };
+		dashTutorial.DashChef = TutorialChef("Tap the right side to dash through the brambles!");
+		var clearTutorial = Tutorial<StateClearTutorial>(scene, "State Clear Tutorial", uiStyle);
+		clearTutorial.Chef = TutorialChef("Now run, before I catch you!");
+		var clearBuilder = clearTutorial.GetComponent<IslandBuilder>();
+		clearBuilder.AutoSurface = true;
+		clearBuilder.AutoSurfaceLengthMin = 12;
+		clearBuilder.AutoSurfaceLengthMax = 16;
+		clearBuilder.AutoSurfaceYMax = 2;
+		scene.Composer.Tutorials = new BaseTutorial[] { fruitTutorial, jumpTutorial, dashTutorial, clearTutorial };
+
+		// The game, the camera following the hero, the wobbling obstacles and the backdrop
+		var game = new GameObject("Game");
+		game.SetActive(false);
+		scene.Game = game.AddComponent<GameManager>();
+		scene.Game.Hero = scene.Hero;
+		scene.Game.Chef = scene.Chef;
+		scene.Game.StartCage = scene.StartCage;
+		scene.Game.Composer = scene.Composer;
+		scene.Game.IslandCollection = scene.IslandCollection;
+		scene.Game.UnlocksManager = scene.UnlocksManager;
+		scene.UnlocksManager.Game = scene.Game;
+		game.AddComponent<ObstacleWobbler>().Game = scene.Game;
+		game.SetActive(true);
+		scene.StartCage.GameManager = scene.Game;
+
+		var rig = Make<MoveToTransform>("Camera Rig");
+		rig.MakeFollowPlayer = true;
+		rig.Rotation = false;
+		rig.Game = scene.Game;
+		scene.CameraManager = scene.Camera.gameObject.AddComponent<CameraManager>();
+		scene.CameraManager.Target = rig.transform;
+		scene.CameraManager.Camera = scene.Camera;
+
+		var hills = Engine.Prefab("Hills");
+		scene.Backdrop = Make<BackdropManager>("Backdrop");
+		scene.Backdrop.transform.position = new Vector3(0f, 0f, 40f);
+		scene.Backdrop.CameraManager = scene.CameraManager;
+		scene.Backdrop.SetTheme(new BackdropManager.BackdropConfig { Tiles = new[] { new SpawnHorizontal.Tile { Object = hills.transform, SizeLeft = 20f, SizeRight = 20f } } });
+	}
+
+	static IslandBuilder RandomIslandBuilder(MainScene scene, Transform parent, DecorationTable decorations)
+	{
+		var builder = Make<IslandBuilder>("Builder", parent);
+		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.AutoSurface = true;
+		builder.AutoSurfaceYStartMin = -1;
+		builder.AutoSurfaceYStartMax = 1;
+		builder.AutoSurfaceLengthMin = 10;
+		builder.AutoSurfaceLengthMax = 24;
+		builder.AutoSurfaceYMin = -1;
+		builder.AutoSurfaceYMax = 3;
+		builder.DecorationTables = new[] { decorations };
+		builder.AutomaticallyDecorate = true;
+		return builder;
+	}
+
+	static T Tutorial<T>(MainScene scene, string name, UIStyle quoteStyle) where T : BaseTutorial
+	{
+		var builder = Make<IslandBuilder>(name, scene.Composer.transform);
+		builder.EmptyIslandPefab = scene.IslandPrefab;
+		var tutorial = builder.gameObject.AddComponent<T>();
+		tutorial.QuoteStyle = quoteStyle;
+		return tutorial;
+	}
+
+	static TutorialChef TutorialChef(string text)
+	{
+		return new TutorialChef
+		{
+			Text = text,
+			BodyTexture = new Texture2D(200, 300) { name = "chef" },
+			QuoteTexture = new Texture2D(472, 227) { name = "speech bubble" },
+			QuoteStyle = ScriptableObject.CreateInstance<UIStyle>(),
+		};
+	}
+
+	/// <summary>The unlocks manager with the animals: archetype, upgrade paths, costs and models.</summary>
+	static void BuildAnimals(MainScene scene)
+	{
+		var unlocks = new GameObject("Unlocks");
+		unlocks.SetActive(false);
+		scene.UnlocksManager = unlocks.AddComponent<UnlocksManager>();
+		scene.UnlocksManager.Menus = scene.Menus;
+		scene.UnlocksManager.ConfirmationButtons = scene.ConfirmationDialog;
+		scene.UnlocksManager.InformationButtons = scene.InformationDialog;
+		scene.UnlocksManager.FruitBonusConsumedSound = Sound("fruit bonus");
+
+		var speed = UpgradePath("Speed", "speed", "Runs faster.", AnimalFeatures.Feature.RunSpeed, 0.5f);
+		var boost = UpgradePath("Boost", "dash", "One more dash charge.", AnimalFeatures.Feature.BoostMax, 1f);
+		var health = UpgradePath("Health", "health", "One more heart.", AnimalFeatures.Feature.HPMax, 1f);
+
+		string[] names = { "Lion", "Pig", "Rabbit" };
+		for (int i = 0; i < names.Length; i++)
+		{
+			var archetype = ScriptableObject.CreateInstance<AnimalArchetype>();
+			archetype.name = names[i];
+			archetype.BaseFeatures.RunSpeedMin += i;
+			archetype.BaseFeatures.RunSpeedMax += i;
+			archetype.UpgradePaths = new[] { speed, boost, health };
+			archetype.NoFruitAchievement = "NoFruit" + names[i];
+			archetype.JumpOverHiveAchievement = "JumpOverHive";
+
+			var animal = Make<UnlockAnimal>(names[i], unlocks.transform);
+			animal.Identifier = names[i];
+			animal.StartsUnlocked = i == 0;
+			animal.Cost = 500 * i;
+			animal.Icon = new Texture2D(128, 128) { name = names[i].ToLowerInvariant() };
+			animal.Archetype = archetype;
+			animal.Visuals = VisualsPrefab(names[i] + " Visuals");
+			animal.UpgradeCostConstant = 100;
+			animal.UpgradeCostLevelFactor = 50;
+		}
+
+		unlocks.SetActive(true);
+	}
+
+	static UpgradePath UpgradePath(string identifier, string displayName, string description, AnimalFeatures.Feature feature, float amount)
+	{
+		var path = ScriptableObject.CreateInstance<UpgradePath>();
+		path.Identifier = identifier;
+		path.DisplayName = displayName;
+		path.Description = description;
+		path.Icon = new Texture2D(64, 64) { name = displayName + " upgrade" };
+		path.MaxLevel = 5;
+		path.Feature = feature;
+		path.AmountPerLevel = amount;
+		return path;
 	}
 }
