@@ -42,6 +42,7 @@ public class GameManager : MonoBehaviour
 		Hero.OnFruit += Hero_OnFruit;
 		Hero.OnRunnerChanged += Hero_RunnerChanged;
 
+		if (InGameUI == null) { InGameUI = FindObjectOfType<InGameUI>(); }
 		if (InGameUI != null) { OnFruit += InGameUI.Game_OnFruit; }
 
 		LoadSelectedAnimal();

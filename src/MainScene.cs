@@ -176,6 +176,9 @@ public class MainScene
 		prefab.AddComponent<MeshFilter>();
 		prefab.AddComponent<MeshRenderer>();
 		prefab.AddComponent<IslandVisual>();
+		var ripples = Make<MeshFilter>("Ripples", prefab.transform);
+		ripples.gameObject.AddComponent<MeshRenderer>();
+		ripples.gameObject.AddComponent<IslandRipples>();
 
 		scene.IslandCollection = Make<IslandCollection>("Islands");
 		scene.IslandCollection.UnloadDistance = 40f;
