@@ -17,6 +17,17 @@ public class MainScene
 	public PausedMenu PausedMenu;
 	/// <summary>Inactive dialog templates: a yes/no question and a notice with one button.</summary>
 	public ConfirmationButtons ConfirmationDialog, InformationDialog;
+	public MainMenu MainMenu;
+	public InGameUI InGameUI;
+	public TapToBreakMenu TapToBreakMenu;
+	public EndGameUI_New EndGameUI;
+	public OptionsMenu OptionsMenu;
+	public AnimalSelectListMenu AnimalSelectMenu;
+	public ShopMenu ShopMenu;
+	public UnlockThemesMenu ThemesMenu;
+	public Overlay Overlay;
+	public QualityManager QualityManager;
+	public WaterVisual WaterVisual;
 	public Water Water;
 	public IslandCollection IslandCollection;
 	public Island IslandPrefab;
@@ -45,6 +56,7 @@ public class MainScene
 		BuildIslands(scene);
 		BuildAnimals(scene);
 		BuildGame(scene);
+		BuildScreens(scene);
 		return scene;
 	}
 
@@ -136,6 +148,216 @@ public class MainScene
 
 		scene.ConfirmationDialog = Dialog(go, "ConfirmationButtons", new GUIContent("yes", new Texture2D(128, 128) { name = "tick" }), new GUIContent("no", new Texture2D(128, 128) { name = "cross" }));
 		scene.InformationDialog = Dialog(go, "InformationButtons", new GUIContent("ok", new Texture2D(128, 128) { name = "tick" }), new GUIContent());
+	}
+
+	static Texture2D Tex(string name, int width = 128, int height = 128)
+	{
+		return new Texture2D(width, height) { name = name };
+	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go.AddComponent<T>();
+	}
+
+	static Image Picture(GameObject parent, Texture2D texture)
+	{
+		var image = Child<Image>(parent, texture.name);
+		image.Texture = texture;
+		return image;
+	}
+
+	/// <summary>
+	/// The game's screens: main menu (the first), in-game HUD, tap to break free, end of round,
+	/// options, animal select, shop and worlds, and the overlay with the fruit counter and the
+	/// home/pause button. They are made inactive and woken together once linked.
+	/// </summary>
+	static void BuildScreens(MainScene scene)
+	{
+		var go = new GameObject("Screens");
+		go.SetActive(false);
+		go.transform.parent = scene.Menus.transform;
+
+		scene.QualityManager = new GameObject("QualityManager").AddComponent<QualityManager>();
+		new GameObject("VibrationManager").AddComponent<VibrationManager>();
+		scene.WaterVisual = scene.Water.gameObject.AddComponent<WaterVisual>();
+		scene.WaterVisual.Water = scene.Water;
+		scene.WaterVisual.BackgroundMaterial = new Material(Shader.Find("Water/Background")) { name = "water background" };
+		scene.WaterVisual.MidgroundMaterial = new Material(Shader.Find("Water/Midground")) { name = "water midground" };
+		scene.WaterVisual.ForegroundMaterial = new Material(Shader.Find("Water/Foreground")) { name = "water foreground" };
+		scene.WaterVisual.StripeMaterial = new Material(Shader.Find("Water/Stripe")) { name = "water stripe" };
+		scene.WaterVisual.FrontMaterial = new Material(Shader.Find("Water/Front")) { name = "water front" };
+
+		var main = scene.MainMenu = Child<MainMenu>(go, "MainMenu");
+		var game = scene.InGameUI = Child<InGameUI>(go, "InGameUI");
+		var tap = scene.TapToBreakMenu = Child<TapToBreakMenu>(go, "TapToBreakMenu");
+		var end = scene.EndGameUI = Child<EndGameUI_New>(go, "EndGameUI");
+		var options = scene.OptionsMenu = Child<OptionsMenu>(go, "OptionsMenu");
+		var animals = scene.AnimalSelectMenu = Child<AnimalSelectListMenu>(go, "AnimalSelectMenu");
+		var shop = scene.ShopMenu = Child<ShopMenu>(go, "ShopMenu");
+		var themes = scene.ThemesMenu = Child<UnlockThemesMenu>(go, "ThemesMenu");
+		var overlay = scene.Overlay = Child<Overlay>(go, "Overlay");
+		var fruit = Tex("fruit", 64, 64);
+
+		main.Game = scene.Game;
+		main.Title = Picture(main.gameObject, Tex("title", 1024, 512));
+		main.LoginButtonGameCenter = main.LoginButtonGooglePlay = Tex("sign in", 256, 128);
+		main.LoginLoading = Tex("loading", 64, 64);
+		main.OptionsButton = Tex("gear");
+		main.AchievementsButton = Tex("trophy");
+		main.LeaderboardsButton = Tex("podium");
+		main.PlayButton = Tex("play arrow", 256, 256);
+		main.AnimalsButton = Tex("paw");
+		main.ThemesButton = Tex("globe");
+		main.ShopButton = Tex("basket");
+		main.OptionsMenu = options;
+		main.ThemesMenu = themes;
+		main.ShopMenu = shop;
+		main.GameUI = game;
+		main.AnimalSelectList = animals;
+
+		game.Game = scene.Game;
+		game.MusicPlayer = scene.MusicPlayer;
+		game.BoostCapacity = Tex("dash empty", 64, 64);
+		game.BoostCharging = Tex("dash charging", 64, 64);
+		game.BoostReady = Tex("dash ready", 64, 64);
+		game.BoostProgressMaterial = new Material(Shader.Find("UI/Progress")) { name = "dash progress" };
+		game.BoostY = 0.05f;
+		game.BoostHeight = 50f;
+		game.HeartBackground = Tex("heart empty", 64, 64);
+		game.HeartForeground = Tex("heart", 64, 64);
+		game.HeartProgressMaterial = new Material(Shader.Find("UI/Progress")) { name = "heart progress" };
+		game.ScoreFont = Style("ScoreFont", 32);
+		game.FruitFont = Style("FruitFont", 24);
+		game.TapToBreakUI = tap;
+		game.EndGameUI = end;
+		game.PausedUI = scene.PausedMenu;
+		game.FruitZoomer = Child<FruitZoomer>(game.gameObject, "FruitZoomer");
+		game.FruitZoomer.FruitIcon = fruit;
+		game.Water = scene.WaterVisual;
+		game.AdShowDelay = 1f;
+		scene.Game.InGameUI = game;
+
+		tap.TapFont = Style("TapFont", 40);
+		tap.InGameUI = game;
+
+		end.Social = scene.Social;
+		end.TryAgainTrophy = Tex("try again trophy", 256, 256);
+		end.BestTrophy = Tex("best trophy", 256, 256);
+		end.DailyBestTrophy = Tex("daily best trophy", 256, 256);
+		end.FruitIcons = new[] { Tex("apple", 64, 64), Tex("banana", 64, 64), Tex("cherry", 64, 64) };
+		end.TrophiesIcon = Tex("trophy");
+		end.ReplayIcon = Tex("replay");
+		end.ScoresIcon = Tex("podium");
+		end.UpgradesIcon = Tex("upgrade arrow");
+		end.InfoIcon = Tex("info", 64, 64);
+		end.FacebookIcon = Tex("facebook", 64, 64);
+		end.TwitterIcon = Tex("twitter", 64, 64);
+		end.ScoreLabelStyle = Style("ScoreLabel", 20);
+		end.ScoreValueStyle = Style("ScoreValue", 32);
+		end.CountValueStyle = Style("CountValue", 24);
+		end.MusicPlayer = scene.MusicPlayer;
+		end.MainMenu = main;
+		end.Game = scene.Game;
+		end.StampSound = new AudioClip("stamp");
+		end.PopSound = new AudioClip("pop");
+		end.MusicStringsOut = new AudioClip("strings out");
+		end.ButtonFrame = scene.UIResources.ItemFrame;
+		end.WatchAdImage = Picture(end.gameObject, Tex("watch video", 256, 256));
+		end.WatchAdTitleStyle = Style("WatchAdTitle", 28);
+		end.WatchAdTextStyle = Style("WatchAdText", 18);
+
+		options.CreditsContent = new WindowContents { TitleIcon = Tex("logo", 128, 128), TitleText = "Credits", TaglineText = "Made with love", Badges = new[] { Badge(options.gameObject, "Studio", "https://example.com/studio") } };
+		options.MusicContent = new WindowContents { TitleText = "Music", TaglineText = "Original score", Badges = new[] { Badge(options.gameObject, "Composer", "https://example.com/music") } };
+		options.ScreenAustraliaLogo = Tex("sponsor logo", 1024, 512);
+		options.TitleFont = Style("TitleFont", 32);
+		options.TaglineFont = Style("TaglineFont", 18);
+		options.MusicPlayer = scene.MusicPlayer;
+		options.SoundPlayer = scene.SoundPlayer;
+		options.QualityHighIcon = Tex("high quality");
+		options.QualityLowIcon = Tex("low quality");
+		options.VibrationOnIcon = Tex("vibration on");
+		options.VibrationOffIcon = Tex("vibration off");
+		options.MusicOnIcon = Tex("music on");
+		options.MusicOffIcon = Tex("music off");
+		options.SoundOnIcon = Tex("sound on");
+		options.SoundOffIcon = Tex("sound off");
+		options.TutorialIcon = Tex("chef hat");
+		options.QualityManager = scene.QualityManager;
+		options.UnlocksManager = scene.UnlocksManager;
+		options.AutoScrollWaitTime = 6f;
+		options.AutoScrollPeriod = 4f;
+
+		animals.Game = scene.Game;
+		animals.Camera = Child<BaseCamera>(animals.gameObject, "Animal Select Camera");
+		animals.Camera.transform.position = scene.Camera.transform.position;
+		animals.UnlocksManager = scene.UnlocksManager;
+		animals.FruitIcon = fruit;
+		animals.SelectedIcon = Tex("tick", 64, 64);
+		animals.UnselectedIcon = Tex("circle", 64, 64);
+		animals.PadlockImage = Tex("padlock", 64, 64);
+		animals.AnimalTitleStyle = Style("AnimalTitle", 24);
+		animals.UpgradeTitleStyle = Style("UpgradeTitle", 16);
+		animals.DescriptionStyle = Style("Description", 14);
+		animals.CostStyle = Style("Cost", 18);
+		animals.ConfirmStyle = Style("Confirm", 18);
+		animals.IconFrame = scene.UIResources.ItemFrame;
+		animals.PlusIcon = Tex("plus", 32, 32);
+		animals.StarImage = Tex("star", 32, 32);
+		animals.IconLockedMaterial = new Material(Shader.Find("UI/Locked")) { name = "locked icon" };
+		animals.ConfirmationButtons = scene.ConfirmationDialog;
+		animals.UpgradePointAssignedSound = Sound("upgrade");
+		animals.MaxedSound = Sound("maxed");
+		animals.LevelUpSound = Sound("level up");
+		animals.AnimalUnlockedSound = Sound("unlocked");
+		animals.AnimalSelectedSound = Sound("selected");
+		animals.InvalidSound = Sound("invalid");
+
+		shop.Unlocks = scene.UnlocksManager;
+		shop.TitleFont = Style("ShopTitle", 28);
+		shop.DescriptionFont = Style("ShopDescription", 16);
+		shop.AmountFont = Style("ShopAmount", 24);
+		shop.CostFont = Style("ShopCost", 20);
+		shop.NormalFont = Style("ShopText", 16);
+		shop.FrameImage = scene.UIResources.ItemFrame;
+		shop.WhiteTexture = Tex("white", 4, 4);
+		shop.BuyIcon = Tex("buy", 128, 64);
+		shop.CrabSpinner = Tex("crab", 64, 64);
+		shop.RestoreIcon = Tex("restore");
+		shop.StoreItems = new Purchasable[0];
+
+		themes.UnlocksManager = scene.UnlocksManager;
+		themes.ThemeLabelStyle = Style("ThemeLabel", 28);
+		themes.ThemeSelectedStyle = Style("ThemeSelected", 18);
+		themes.PadlockImage = Picture(themes.gameObject, Tex("padlock", 64, 64));
+		themes.BlackMaterial = new Material(Shader.Find("Unlit/Color")) { name = "black" };
+		themes.ThemeChangeFlashTexture = Tex("white", 4, 4);
+
+		overlay.FruitCurrencyStyle = Style("FruitCurrency", 24);
+		overlay.PlusButton = Tex("plus", 32, 32);
+		overlay.InfiniteFruitIcon = Tex("infinite fruit", 32, 32);
+		overlay.FruitIcon = fruit;
+		overlay.ShopMenu = shop;
+		overlay.MainMenu = main;
+		overlay.InGameMenu = game;
+		overlay.HomeIcon = Tex("home", 64, 64);
+		overlay.PauseIcon = Tex("pause", 64, 64);
+		overlay.UnlocksManager = scene.UnlocksManager;
+
+		scene.Menus.StartMenu = main;
+		scene.Menus.Overlays = new Menu[] { overlay };
+		go.SetActive(true);
+	}
+
+	static WebLink Badge(GameObject parent, string name, string url)
+	{
+		var link = Child<WebLink>(parent, name);
+		link.Texture = Tex(name.ToLowerInvariant() + " badge", 128, 128);
+		link.Name = name;
+		link.Url = url;
+		return link;
 	}
 
 	static ConfirmationButtons Dialog(GameObject parent, string name, GUIContent confirm, GUIContent cancel)

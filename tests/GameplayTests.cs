@@ -12,7 +12,7 @@ public class GameplayTests
 	{
 		scene = Scene.Start(prefs);
 		if (!tutorial) scene.UnlocksManager.TutorialState = UnlocksManager.TutorialStates.Off;
-		scene.Game.BeginRound();
+		scene.Menus.GotoMenu(scene.InGameUI);
 		Scene.Run(1.2f);
 	}
 

@@ -287,6 +287,27 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void MainMenuOpensItsMenusAndStartsTheGame()
+	{
+		var scene = Scene.Start();
+		Scene.Run(3f);
+		Assert.Same(scene.MainMenu, scene.Menus.CurrentMenu);
+		Scene.Click("options");
+		Assert.Same(scene.OptionsMenu, scene.Menus.CurrentMenu);
+		Scene.Run(1f);
+		Assert.NotNull(Engine.FindDrawn("Credits"));
+		Engine.Key(KeyCode.Escape);
+		Scene.Run(1f);
+		Assert.Same(scene.MainMenu, scene.Menus.CurrentMenu);
+		Assert.Equal(NavigationDirection.Back, scene.Menus.LastNavigationDirection);
+		Scene.Click("play");
+		Assert.Same(scene.InGameUI, scene.Menus.CurrentMenu);
+		Scene.Run(1f);
+		Scene.Click("pause");
+		Assert.Same(scene.PausedMenu, scene.Menus.CurrentMenu);
+	}
+
+	[Fact]
 	public void PauseStopsTimeAndMusicUntilResumed()
 	{
 		var scene = Scene.Start();
