@@ -27,6 +27,7 @@ public class MainScene
 	public UnlockThemesMenu ThemesMenu;
 	public Overlay Overlay;
 	public QualityManager QualityManager;
+	public ThemeManager ThemeManager;
 	public WaterVisual WaterVisual;
 	public Water Water;
 	public IslandCollection IslandCollection;
@@ -328,6 +329,14 @@ public class MainScene
 		shop.RestoreIcon = Tex("restore");
 		shop.StoreItems = new Purchasable[0];
 
+		scene.ThemeManager.QualityManager = scene.QualityManager;
+		scene.ThemeManager.Backdrop = scene.Backdrop;
+		scene.ThemeManager.Water = scene.WaterVisual;
+		scene.ThemeManager.Composer = scene.Composer;
+		scene.ThemeManager.Camera = scene.Camera;
+		scene.ThemeManager.IslandsToChange = new[] { scene.StartIsland };
+		scene.ThemeManager.WindowFrameStyle = scene.UIResources.WindowFrame;
+		themes.ThemeManager = scene.ThemeManager;
 		themes.UnlocksManager = scene.UnlocksManager;
 		themes.ThemeLabelStyle = Style("ThemeLabel", 28);
 		themes.ThemeSelectedStyle = Style("ThemeSelected", 18);
@@ -349,6 +358,34 @@ public class MainScene
 		scene.Menus.StartMenu = main;
 		scene.Menus.Overlays = new Menu[] { overlay };
 		go.SetActive(true);
+	}
+
+	/// <summary>
+	/// The worlds: themes with their biome, water, backdrop, colours and window frame, under the
+	/// theme manager, and the unlocks that sell them. The first is free.
+	/// </summary>
+	static void BuildThemes(MainScene scene, GameObject unlocks)
+	{
+		scene.ThemeManager = new GameObject("ThemeManager").AddComponent<ThemeManager>();
+		string[] names = { "Islands", "Sunset" };
+		Color[] skies = { new Color(0.17f, 0.49f, 0.85f), new Color(0.85f, 0.45f, 0.3f) };
+		for (int i = 0; i < names.Length; i++)
+		{
+			var theme = Child<ThemeConfig>(scene.ThemeManager.gameObject, names[i]);
+			theme.Biomes = new[] { scene.Biome };
+			theme.BackgroundColor = skies[i];
+			theme.Water = new Water.WaterConfig();
+			var hills = Engine.Prefab(names[i] + " Hills");
+			theme.Backdrop = new BackdropManager.BackdropConfig { Tiles = new[] { new SpawnHorizontal.Tile { Object = hills.transform, SizeLeft = 20f, SizeRight = 20f } } };
+			theme.Textures = new ThemeConfig.TextureChanges { WindowFrame = Tex(names[i].ToLowerInvariant() + " window", 64, 64) };
+
+			var unlock = Child<UnlockTheme>(unlocks, names[i]);
+			unlock.Identifier = names[i];
+			unlock.StartsUnlocked = i == 0;
+			unlock.Cost = 1000 * i;
+			unlock.Icon = Tex(names[i].ToLowerInvariant(), 128, 128);
+			unlock.Theme = theme;
+		}
 	}
 
 	static WebLink Badge(GameObject parent, string name, string url)
@@ -756,6 +793,7 @@ public class MainScene
 			animal.UpgradeCostLevelFactor = 50;
 		}
 
+		BuildThemes(scene, unlocks);
 		unlocks.SetActive(true);
 	}
 
