@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Purchasing;
 
 /// <summary>
 /// The start: builds in code what the Unity scene and its prefabs hold, in their plainest working
@@ -28,6 +29,7 @@ public class MainScene
 	public Overlay Overlay;
 	public QualityManager QualityManager;
 	public ThemeManager ThemeManager;
+	public Store Store;
 	public WaterVisual WaterVisual;
 	public Water Water;
 	public IslandCollection IslandCollection;
@@ -57,6 +59,7 @@ public class MainScene
 		BuildIslands(scene);
 		BuildAnimals(scene);
 		BuildGame(scene);
+		BuildStore(scene);
 		BuildScreens(scene);
 		return scene;
 	}
@@ -327,7 +330,8 @@ public class MainScene
 		shop.BuyIcon = Tex("buy", 128, 64);
 		shop.CrabSpinner = Tex("crab", 64, 64);
 		shop.RestoreIcon = Tex("restore");
-		shop.StoreItems = new Purchasable[0];
+		shop.Store = scene.Store;
+		shop.StoreItems = scene.Store.AvailablePurchases;
 
 		scene.ThemeManager.QualityManager = scene.QualityManager;
 		scene.ThemeManager.Backdrop = scene.Backdrop;
@@ -386,6 +390,48 @@ public class MainScene
 			unlock.Icon = Tex(names[i].ToLowerInvariant(), 128, 128);
 			unlock.Theme = theme;
 		}
+	}
+
+	/// <summary>
+	/// The store with its purchase manager and products: a fruit pack, the fruit doubler and
+	/// unlimited fruit, each shown in the shop by its fruit button. Prices come from the billing
+	/// catalog; buying goes through the billing stand-in.
+	/// </summary>
+	static void BuildStore(MainScene scene)
+	{
+		var go = new GameObject("Store");
+		go.SetActive(false);
+		scene.Store = go.AddComponent<Store>();
+		scene.Store.PurchaseManager = go.AddComponent<PurchaseManager>();
+		scene.Store.PurchaseManager.Store = scene.Store;
+		scene.Store.UnlocksManager = scene.UnlocksManager;
+		scene.Store.AvailablePurchases = new[]
+		{
+			Product(go, "fruit_pack", ProductType.Consumable, "$0.99", "Fruit pack", "A crate of 1000 fruit.", 1000, "crate"),
+			Product(go, "fruit_doubler", ProductType.NonConsumable, "$2.99", "Fruit doubler", "Every fruit counts twice.", 0, "double fruit"),
+			Product(go, "unlimited_fruit", ProductType.NonConsumable, "$9.99", "Unlimited fruit", "Never run out of fruit.", 0, "infinite fruit"),
+		};
+		scene.UnlocksManager.Store = scene.Store;
+		scene.UnlocksManager.FruitBonuses = new[] { new UnlocksManager.FruitBonus { ProductId = "fruit_pack", Amount = 1000 } };
+		scene.UnlocksManager.FruitDoublerProductId = "fruit_doubler";
+		scene.UnlocksManager.UnlimitedFruitProductId = "unlimited_fruit";
+		go.SetActive(true);
+	}
+
+	static Purchasable Product(GameObject store, string id, ProductType type, string price, string title, string description, int fruit, string icon)
+	{
+		UnityPurchasing.Catalog[id] = new ProductMetadata(price, title, description);
+		var product = Child<Purchasable>(store, title);
+		product.ProductId = id;
+		product.Stores = new Purchasable.StoreData { ProductType = type, ProductIdGoogle = id, ProductIdApple = id };
+		var button = product.gameObject.AddComponent<FruitButton>();
+		button.Icon = Tex(icon, 128, 128);
+		button.FruitAmount = fruit;
+		button.Name = title;
+		button.ShortName = fruit != 0 ? fruit.ToString() : title.Split(' ')[0].ToLowerInvariant();
+		button.Description = description;
+		product.Button = button;
+		return product;
 	}
 
 	static WebLink Badge(GameObject parent, string name, string url)
