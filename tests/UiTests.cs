@@ -308,6 +308,22 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void EndOfRoundPlaysAgainThroughOneHold()
+	{
+		var scene = Scene.Start();
+		scene.UnlocksManager.TutorialState = UnlocksManager.TutorialStates.Off;
+		Scene.Run(3f);
+		Scene.Click("play");
+		for (int i = 0; i < 900 && scene.Menus.CurrentMenu != scene.EndGameUI; i++) Engine.Step(Scene.FrameTime);
+		Assert.Same(scene.EndGameUI, scene.Menus.CurrentMenu);
+		Scene.Run(5f);
+		Scene.Click("play again");
+		Assert.Same(scene.InGameUI, scene.Menus.CurrentMenu);
+		Assert.Equal(MenuStates.Inactive, scene.Menus.GetMenuState(scene.MainMenu));
+		Assert.False(scene.Hero.IsGameOver);
+	}
+
+	[Fact]
 	public void PauseStopsTimeAndMusicUntilResumed()
 	{
 		var scene = Scene.Start();
