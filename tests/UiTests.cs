@@ -324,6 +324,24 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void AnUpgradeIsBoughtOnTheSecondClickOnly()
+	{
+		var scene = Scene.Start();
+		scene.UnlocksManager.FruitCurrency = 1000;
+		Scene.Run(3f);
+		Scene.Click("animals");
+		Scene.Run(2f);
+		var lion = scene.UnlocksManager.Animals[0];
+		Scene.Click("speed");
+		Scene.Run(0.5f);
+		Assert.NotNull(Engine.FindDrawn("confirm"));
+		Assert.Equal(0, lion.UpgradeLevels[0]);
+		Scene.Click("confirm");
+		Assert.Equal(1, lion.UpgradeLevels[0]);
+		Assert.Equal(900, scene.UnlocksManager.FruitCurrency);
+	}
+
+	[Fact]
 	public void PauseStopsTimeAndMusicUntilResumed()
 	{
 		var scene = Scene.Start();
