@@ -38,6 +38,17 @@ public class InterstitialManager : MonoBehaviour {
 		AdAttemptsSinceView = AttemptsBetweenViews / 2;
 
 		interstitual = new InterstitialAd(AndroidInterstitualId);
+		Ads.TrackInterstitial(interstitual);
+	}
+
+	protected void OnEnable()
+	{
+		Ads.InterstitialLoadStateChanged += Ads_InterstitialLoadStateChanged;
+	}
+
+	protected void OnDisable()
+	{
+		Ads.InterstitialLoadStateChanged -= Ads_InterstitialLoadStateChanged;
 	}
 
 	protected void Start()

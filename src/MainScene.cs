@@ -11,6 +11,7 @@ public class MainScene
 	public Social Social;
 	public DORDETEC.GamingConfig GamingConfig;
 	public AdvertManager Adverts;
+	public InterstitialManager Interstitials;
 	public MenuManager Menus;
 	public UIResources UIResources;
 	public SoundPlayer SoundPlayer;
@@ -53,7 +54,6 @@ public class MainScene
 		scene.Camera = new GameObject("Main Camera").AddComponent<Camera>();
 		scene.Camera.transform.position = new Vector3(0f, 2f, -20f);
 		BuildSocial(scene);
-		BuildAds(scene);
 		BuildSound(scene);
 		BuildMenus(scene);
 		BuildIslands(scene);
@@ -61,6 +61,7 @@ public class MainScene
 		BuildGame(scene);
 		BuildStore(scene);
 		BuildScreens(scene);
+		BuildAds(scene);
 		return scene;
 	}
 
@@ -82,10 +83,23 @@ public class MainScene
 		scene.Social = new GameObject("Social").AddComponent<Social>();
 	}
 
-	/// <summary>The rewarded-video manager.</summary>
+	/// <summary>
+	/// The rewarded-video manager, and the interstitial manager that the HUD asks for an ad when a
+	/// round starts.
+	/// </summary>
 	static void BuildAds(MainScene scene)
 	{
 		scene.Adverts = new GameObject("Adverts").AddComponent<AdvertManager>();
+		var go = new GameObject("Interstitials");
+		go.SetActive(false);
+		var ads = scene.Interstitials = go.AddComponent<InterstitialManager>();
+		ads.Shop = scene.Store;
+		ads.AttemptsBeforeFirstAd = 3;
+		ads.SecondsBetweenAds = 120;
+		ads.LoadRetryCooldown = 30f;
+		ads.AndroidInterstitualId = ads.iOSInterstitualId = "interstitial";
+		scene.InGameUI.Interstitials = ads;
+		go.SetActive(true);
 	}
 
 	static DORDETEC.GamingConfig.Achievement Achievement(string id, int target)

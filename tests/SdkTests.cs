@@ -123,6 +123,17 @@ public class ServerLeaderboardTests
 		Assert.Equal(3L, (long)main.GetStanding(allTime, everyone).Rank);
 	}
 
+	[Theory]
+	[InlineData("A:Pig|T:Winter", "Pig", "Winter")]
+	[InlineData("T:Paradise|X:1|A:Cow", "Cow", "Paradise")]
+	[InlineData("T:Winter|A:", "", "Winter")]
+	[InlineData(null, null, null)]
+	public void ScoreTag_GivesTheAnimalAndTheme(string tag, string animal, string theme)
+	{
+		var metadata = PlaytomicLeaderboards.ScoreMetadata.Parse(tag);
+		Assert.Equal((animal, theme), (metadata.Animal, metadata.Theme));
+	}
+
 	static void Save(string id, string name, long points, string tag)
 	{
 		var fields = new PDictionary();
