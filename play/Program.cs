@@ -30,10 +30,10 @@ public static class Program
 			{
 				case "wait": Run(words.Length > 1 ? float.Parse(words[1], CultureInfo.InvariantCulture) : 1f); break;
 				case "click":
-					if (Engine.Click(rest)) Run(FrameTime);
+					if (Engine.Click(rest)) Run(2 * FrameTime);
 					else Console.WriteLine("nothing drawn as \"" + rest + "\"");
 					break;
-				case "tap": Engine.Tap(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture))); Run(FrameTime); break;
+				case "tap": Engine.Tap(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture))); Run(2 * FrameTime); break;
 				case "key": Engine.Key(Key(rest)); Run(FrameTime); break;
 				case "screen": foreach (var item in Engine.Drawn) Console.WriteLine(item); break;
 				case "quit": Quit(); return 0;

@@ -35,10 +35,11 @@ public static class Scene
 		for (float t = 0f; t < seconds - 1e-4f; t += FrameTime) Engine.Step(FrameTime);
 	}
 
-	/// <summary>Taps the drawn label or texture and runs a frame; fails if nothing by that name was drawn.</summary>
+	/// <summary>Taps the drawn label or texture and runs the two frames of the press and the release; fails if nothing by that name was drawn.</summary>
 	public static void Click(string label)
 	{
 		if (!Engine.Click(label)) throw new InvalidOperationException("nothing drawn as \"" + label + "\"");
+		Engine.Step(FrameTime);
 		Engine.Step(FrameTime);
 	}
 }

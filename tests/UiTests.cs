@@ -113,7 +113,7 @@ public class UiInputTests
 				if (UIControl.IsClicked(rect)) count++;
 		});
 		Engine.Tap(new Vector2(x, y));
-		Engine.Step(Scene.FrameTime);
+		Scene.Run(2 * Scene.FrameTime);
 		Assert.Equal(clicks, count);
 	}
 

@@ -25,7 +25,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
-		static readonly List<Event> pending = new List<Event>();
+		static readonly List<Event> pending = new List<Event>(), later = new List<Event>();
 		internal static List<Event> frameEvents = new List<Event>();
 		internal static List<DrawnItem> drawing = new List<DrawnItem>();
 		internal static Vector2 mouse;
@@ -44,7 +44,7 @@ namespace UnityEngine
 			objects.RemoveAll(o => o.destroyed);
 			foreach (var o in objects) o.transform.children.RemoveAll(c => c.destroyed);
 			invokes.RemoveAll(i => i.owner.destroyed); coroutines.RemoveAll(c => c.owner.destroyed);
-			destroyQueue.Clear(); touching.Clear(); pending.Clear(); frameEvents.Clear();
+			destroyQueue.Clear(); touching.Clear(); pending.Clear(); later.Clear(); frameEvents.Clear();
 			Drawn = new List<DrawnItem>(); OpenedUrls.Clear(); AudioSource.Played.Clear();
 			Time.timeScale = 1f; mouseHeld = false;
 		}
@@ -379,8 +379,8 @@ namespace UnityEngine
 
 		// ---- input ----
 
-		/// <summary>Queues a tap (press and release) at a GUI point (pixels, top-left origin) for the next frame.</summary>
-		public static void Tap(Vector2 point) { Press(point); Release(point); }
+		/// <summary>Queues a tap at a GUI point (pixels, top-left origin): pressed in the next frame, released in the one after.</summary>
+		public static void Tap(Vector2 point) { Press(point); later.Add(new Event { type = EventType.MouseUp, screenPosition = point }); }
 		public static void Press(Vector2 point) { pending.Add(new Event { type = EventType.MouseDown, screenPosition = point }); }
 		public static void Move(Vector2 point) { pending.Add(new Event { type = EventType.MouseDrag, screenPosition = point }); }
 		public static void Release(Vector2 point) { pending.Add(new Event { type = EventType.MouseUp, screenPosition = point }); }
@@ -413,6 +413,8 @@ namespace UnityEngine
 			Time.Advance(dt);
 			frameEvents = pending.ToList();
 			pending.Clear();
+			pending.AddRange(later);
+			later.Clear();
 			foreach (var e in frameEvents)
 			{
 				if (e.type != EventType.KeyDown) mouse = e.screenPosition;
@@ -444,6 +446,7 @@ namespace UnityEngine
 						Call(b, "OnGUI", null);
 					}
 			Event.current = null;
+			if (frameEvents.Any(e => e.type == EventType.MouseUp)) GUIUtility.hotControl = 0;
 			Drawn = drawing;
 			ProcessDestroys();
 		}
