@@ -34,10 +34,11 @@ public static class Program
 					else Console.WriteLine("nothing drawn as \"" + rest + "\"");
 					break;
 				case "tap": Engine.Tap(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture))); Run(2 * FrameTime); break;
+				case "drag": Drag(Point(words, 1), Point(words, 3)); break;
 				case "key": Engine.Key(Key(rest)); Run(FrameTime); break;
 				case "screen": foreach (var item in Engine.Drawn) Console.WriteLine(item); break;
 				case "quit": Quit(); return 0;
-				default: Console.WriteLine("commands: wait SECONDS, click LABEL, tap X Y, key NAME, screen, quit"); break;
+				default: Console.WriteLine("commands: wait SECONDS, click LABEL, tap X Y, drag X1 Y1 X2 Y2, key NAME, screen, quit"); break;
 			}
 		}
 		Quit();
@@ -47,6 +48,21 @@ public static class Program
 	static void Run(float seconds)
 	{
 		for (float t = 0f; t < seconds - 1e-4f; t += FrameTime) Engine.Step(FrameTime);
+	}
+
+	static Vector2 Point(string[] words, int i)
+	{
+		return new Vector2(float.Parse(words[i], CultureInfo.InvariantCulture), float.Parse(words[i + 1], CultureInfo.InvariantCulture));
+	}
+
+	/// <summary>Presses at one point, moves to the other in the next frame and releases there in the frame after.</summary>
+	static void Drag(Vector2 from, Vector2 to)
+	{
+		Engine.Press(from);
+		Engine.Move(to);
+		Run(FrameTime);
+		Engine.Release(to);
+		Run(FrameTime);
 	}
 
 	static KeyCode Key(string name)

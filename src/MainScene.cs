@@ -198,6 +198,7 @@ public class MainScene
 		go.SetActive(false);
 		go.transform.parent = scene.Menus.transform;
 
+		QualitySettings.names = new[] { "LowNoAA", "LowMSAAx4", "HighNoAA", "HighMSAAx4" };
 		scene.QualityManager = new GameObject("QualityManager").AddComponent<QualityManager>();
 		new GameObject("VibrationManager").AddComponent<VibrationManager>();
 		scene.WaterVisual = scene.Water.gameObject.AddComponent<WaterVisual>();
@@ -379,20 +380,29 @@ public class MainScene
 	}
 
 	/// <summary>
-	/// The worlds: themes with their biome, water, backdrop, colours and window frame, under the
-	/// theme manager, and the unlocks that sell them. The first is free.
+	/// The worlds: Paradise (the default, first), Winter and Infurno, each with its biome, water,
+	/// backdrop, sky colour and window frame, under the theme manager, and the unlocks that sell them
+	/// for fruit.
 	/// </summary>
 	static void BuildThemes(MainScene scene, GameObject unlocks)
 	{
 		scene.ThemeManager = new GameObject("ThemeManager").AddComponent<ThemeManager>();
-		string[] names = { "Islands", "Sunset" };
-		Color[] skies = { new Color(0.17f, 0.49f, 0.85f), new Color(0.85f, 0.45f, 0.3f) };
+		string[] names = { "Paradise", "Winter", "Infurno" };
+		string[] grounds = { null, "snow", "ash" };
+		int[] costs = { 0, 1000, 2500 };
+		Color[] skies = { new Color(0.17f, 0.49f, 0.85f), new Color(0.75f, 0.85f, 0.95f), new Color(0.35f, 0.1f, 0.08f) };
+		Color[] waters = { new Color(0.26f, 0.55f, 0.87f), new Color(0.6f, 0.8f, 0.9f), new Color(0.95f, 0.35f, 0.05f) };
 		for (int i = 0; i < names.Length; i++)
 		{
 			var theme = Child<ThemeConfig>(scene.ThemeManager.gameObject, names[i]);
-			theme.Biomes = new[] { scene.Biome };
+			theme.Biomes = new[] { grounds[i] == null ? scene.Biome : GroundBiome(grounds[i]) };
 			theme.BackgroundColor = skies[i];
 			theme.Water = new Water.WaterConfig();
+			if (i > 0)
+			{
+				theme.Water.SurfaceGradient = new Gradient { colorKeys = new[] { new GradientColorKey(waters[i] * 0.6f, 0f), new GradientColorKey(waters[i] * 0.9f, 1f) } };
+				theme.Water.FaceColor = theme.Water.FaceGradient = waters[i] * 0.7f;
+			}
 			var hills = Engine.Prefab(names[i] + " Hills");
 			theme.Backdrop = new BackdropManager.BackdropConfig { Tiles = new[] { new SpawnHorizontal.Tile { Object = hills.transform, SizeLeft = 20f, SizeRight = 20f } } };
 			theme.Textures = new ThemeConfig.TextureChanges { WindowFrame = Tex(names[i].ToLowerInvariant() + " window", 64, 64) };
@@ -400,10 +410,19 @@ public class MainScene
 			var unlock = Child<UnlockTheme>(unlocks, names[i]);
 			unlock.Identifier = names[i];
 			unlock.StartsUnlocked = i == 0;
-			unlock.Cost = 1000 * i;
+			unlock.Cost = costs[i];
 			unlock.Icon = Tex(names[i].ToLowerInvariant(), 128, 128);
 			unlock.Theme = theme;
 		}
+	}
+
+	static BiomeConfig GroundBiome(string ground)
+	{
+		var biome = Make<BiomeConfig>(ground + " Biome");
+		biome.BlockMaterial = new Material(Shader.Find("Island/Block")) { name = ground + " block" };
+		biome.GrassMaterial = new Material(Shader.Find("Island/Grass")) { name = ground };
+		biome.GrassEdgeMaterial = new Material(Shader.Find("Island/GrassEdge")) { name = ground + " edge" };
+		return biome;
 	}
 
 	/// <summary>
@@ -830,31 +849,41 @@ public class MainScene
 		var speed = UpgradePath("Speed", "speed", "Runs faster.", AnimalFeatures.Feature.RunSpeed, 0.5f);
 		var boost = UpgradePath("Boost", "dash", "One more dash charge.", AnimalFeatures.Feature.BoostMax, 1f);
 		var health = UpgradePath("Health", "health", "One more heart.", AnimalFeatures.Feature.HPMax, 1f);
+		var jump = UpgradePath("Jump", "jump", "Jumps higher.", AnimalFeatures.Feature.JumpSpeed, 1f);
+		var regen = UpgradePath("Regen", "regen", "Hearts heal faster.", AnimalFeatures.Feature.HPRegen, 0.02f);
+		var charge = UpgradePath("Charge", "charge", "Fruit fills the dash faster.", AnimalFeatures.Feature.BoostPerFruit, 0.025f);
+		var rescue = UpgradePath("Rescue", "rescue", "More fruit from freed animals.", AnimalFeatures.Feature.FruitFromAnimals, 5f);
 
-		string[] names = { "Lion", "Pig", "Rabbit" };
-		for (int i = 0; i < names.Length; i++)
-		{
-			var archetype = ScriptableObject.CreateInstance<AnimalArchetype>();
-			archetype.name = names[i];
-			archetype.BaseFeatures.RunSpeedMin += i;
-			archetype.BaseFeatures.RunSpeedMax += i;
-			archetype.UpgradePaths = new[] { speed, boost, health };
-			archetype.NoFruitAchievement = "NoFruit" + names[i];
-			archetype.JumpOverHiveAchievement = "JumpOverHive";
-
-			var animal = Make<UnlockAnimal>(names[i], unlocks.transform);
-			animal.Identifier = names[i];
-			animal.StartsUnlocked = i == 0;
-			animal.Cost = 500 * i;
-			animal.Icon = new Texture2D(128, 128) { name = names[i].ToLowerInvariant() };
-			animal.Archetype = archetype;
-			animal.Visuals = VisualsPrefab(names[i] + " Visuals");
-			animal.UpgradeCostConstant = 100;
-			animal.UpgradeCostLevelFactor = 50;
-		}
+		// The first starts unlocked, the rest cost fruit; the animal sold in the store joins them
+		// here, with its product, before the manager wakes.
+		AnimalUnlock(unlocks, "Lion", "King of the islands.", 0, 100, speed, boost, health);
+		AnimalUnlock(unlocks, "Pig", "Tough, and loves company.", 500, 150, health, regen, rescue);
+		AnimalUnlock(unlocks, "Rabbit", "Quick on its feet.", 1000, 200, speed, jump, boost).Archetype.BaseFeatures.Raise(AnimalFeatures.Feature.RunSpeed, 1f);
+		AnimalUnlock(unlocks, "Frog", "Leaps over anything.", 2000, 250, jump, charge, health).Archetype.BaseFeatures.Raise(AnimalFeatures.Feature.JumpSpeed, 2f);
 
 		BuildThemes(scene, unlocks);
 		unlocks.SetActive(true);
+	}
+
+	static UnlockAnimal AnimalUnlock(GameObject unlocks, string name, string description, int cost, int upgradeCost, params UpgradePath[] paths)
+	{
+		var archetype = ScriptableObject.CreateInstance<AnimalArchetype>();
+		archetype.name = name;
+		archetype.UpgradePaths = paths;
+		archetype.NoFruitAchievement = "NoFruit" + name;
+		archetype.JumpOverHiveAchievement = "JumpOverHive";
+
+		var animal = Make<UnlockAnimal>(name, unlocks.transform);
+		animal.Identifier = name;
+		animal.Description = description;
+		animal.StartsUnlocked = cost == 0;
+		animal.Cost = cost;
+		animal.Icon = new Texture2D(128, 128) { name = name.ToLowerInvariant() };
+		animal.Archetype = archetype;
+		animal.Visuals = VisualsPrefab(name + " Visuals");
+		animal.UpgradeCostConstant = upgradeCost;
+		animal.UpgradeCostLevelFactor = upgradeCost / 2;
+		return animal;
 	}
 
 	static UpgradePath UpgradePath(string identifier, string displayName, string description, AnimalFeatures.Feature feature, float amount)

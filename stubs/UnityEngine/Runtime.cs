@@ -62,6 +62,7 @@ namespace UnityEngine
 		internal static void Load()
 		{
 			values = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath)) : new Dictionary<string, JsonElement>();
+			QualitySettings.Restart();
 		}
 
 		public static void Save()
@@ -111,11 +112,14 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		static int level;
+		const string PrefsKey = "UnityGraphicsQuality";
+		static int? level;
 		/// <summary>The level names; settable in the stand-in, where no project settings file exists.</summary>
 		public static string[] names { get; set; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-		public static int GetQualityLevel() { return level; }
-		public static void SetQualityLevel(int index) { level = Mathf.Clamp(index, 0, names.Length - 1); }
+		/// <summary>As a player does, the level starts as the one kept in PlayerPrefs, else the highest.</summary>
+		public static int GetQualityLevel() { return level ?? Mathf.Clamp(PlayerPrefs.GetInt(PrefsKey, names.Length - 1), 0, names.Length - 1); }
+		public static void SetQualityLevel(int index) { level = Mathf.Clamp(index, 0, names.Length - 1); PlayerPrefs.SetInt(PrefsKey, level.Value); }
+		internal static void Restart() { level = null; }
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { SetQualityLevel(index); }
 	}
 
