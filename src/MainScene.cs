@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
 
@@ -59,7 +61,7 @@ public class MainScene
 		BuildIslands(scene);
 		BuildAnimals(scene);
 		BuildGame(scene);
-		BuildStore(scene);
+		BuildAchievements(scene);
 		BuildScreens(scene);
 		BuildAds(scene);
 		return scene;
@@ -72,11 +74,6 @@ public class MainScene
 	static void BuildSocial(MainScene scene)
 	{
 		var config = Engine.Prefab("GamingConfig").AddComponent<DORDETEC.GamingConfig>();
-		config.Achievements = new[] {
-			Achievement("AllAnimals", 8), Achievement("AllUpgrades", 1),
-			Achievement("FruitTotal0", 100), Achievement("FruitTotal1", 500), Achievement("FruitTotal2", 1000),
-			Achievement("FruitTotal3", 5000), Achievement("FruitTotal4", 10000),
-		};
 		config.Leaderboards = new[] { new DORDETEC.GamingConfig.Leaderboard { LeaderboardId = "Main", GooglePlayId = "Main", IOSGameCenterId = "Main" } };
 		Resources.Register("DORDETEC/GamingConfig", config.gameObject);
 		scene.GamingConfig = config;
@@ -426,11 +423,12 @@ public class MainScene
 	}
 
 	/// <summary>
-	/// The store with its purchase manager and products: a fruit pack, the fruit doubler and
-	/// unlimited fruit, each shown in the shop by its fruit button. Prices come from the billing
-	/// catalog; buying goes through the billing stand-in.
+	/// The store with its purchase manager and products: a fruit pack, the fruit doubler,
+	/// unlimited fruit and an animal sold only in the store, each shown in the shop by its fruit
+	/// button. Prices come from the billing catalog; buying goes through the billing stand-in.
+	/// Built before the unlocks wake, so the store animal is among them.
 	/// </summary>
-	static void BuildStore(MainScene scene)
+	static void BuildStore(MainScene scene, GameObject unlocks)
 	{
 		var go = new GameObject("Store");
 		go.SetActive(false);
@@ -440,10 +438,27 @@ public class MainScene
 		scene.Store.UnlocksManager = scene.UnlocksManager;
 		scene.Store.AvailablePurchases = new[]
 		{
-			Product(go, "fruit_pack", ProductType.Consumable, "$0.99", "Fruit pack", "A crate of 1000 fruit.", 1000, "crate"),
-			Product(go, "fruit_doubler", ProductType.NonConsumable, "$2.99", "Fruit doubler", "Every fruit counts twice.", 0, "double fruit"),
-			Product(go, "unlimited_fruit", ProductType.NonConsumable, "$9.99", "Unlimited fruit", "Never run out of fruit.", 0, "infinite fruit"),
+			Product(go, "fruit_pack", ProductType.Consumable, "$0.99", "Fruit pack", "1000", "A crate of 1000 fruit.", 1000, "crate"),
+			Product(go, "fruit_doubler", ProductType.NonConsumable, "$2.99", "Fruit doubler", "doubler", "Every fruit counts twice.", 0, "double fruit"),
+			Product(go, "unlimited_fruit", ProductType.NonConsumable, "$9.99", "Unlimited fruit", "unlimited", "Never run out of fruit.", 0, "infinite fruit"),
+			Product(go, "monkey", ProductType.NonConsumable, "$1.99", "Monkey", "monkey", "A quick climber, only in the shop.", 0, "monkey"),
 		};
+		var paths = unlocks.GetComponentsInChildren<UnlockAnimal>(true)[0].Archetype.UpgradePaths;
+		var archetype = ScriptableObject.CreateInstance<AnimalArchetype>();
+		archetype.name = "Monkey";
+		archetype.BaseFeatures.RunSpeedMin += 1.5f;
+		archetype.BaseFeatures.RunSpeedMax += 1.5f;
+		archetype.UpgradePaths = paths;
+		archetype.NoFruitAchievement = "NoFruitMonkey";
+		archetype.JumpOverHiveAchievement = "JumpOverHive";
+		var monkey = Child<UnlockAnimal>(unlocks, "Monkey");
+		monkey.Identifier = "Monkey";
+		monkey.Icon = Tex("monkey");
+		monkey.Archetype = archetype;
+		monkey.Visuals = VisualsPrefab("Monkey Visuals");
+		monkey.UpgradeCostConstant = 100;
+		monkey.UpgradeCostLevelFactor = 50;
+		monkey.Purchasable = scene.Store.AvailablePurchases[3];
 		scene.UnlocksManager.Store = scene.Store;
 		scene.UnlocksManager.FruitBonuses = new[] { new UnlocksManager.FruitBonus { ProductId = "fruit_pack", Amount = 1000 } };
 		scene.UnlocksManager.FruitDoublerProductId = "fruit_doubler";
@@ -451,7 +466,38 @@ public class MainScene
 		go.SetActive(true);
 	}
 
-	static Purchasable Product(GameObject store, string id, ProductType type, string price, string title, string description, int fruit, string icon)
+	/// <summary>
+	/// The achievements of the GamingConfig resource: those the unlocks manager names (all animals,
+	/// all upgrades, five fruit totals), each archetype's, and those that follow the hero's run stats
+	/// through their hooks.
+	/// </summary>
+	static void BuildAchievements(MainScene scene)
+	{
+		var animals = scene.UnlocksManager.Animals;
+		var achievements = new List<DORDETEC.GamingConfig.Achievement> { Achievement("AllAnimals", animals.Length), Achievement("AllUpgrades", 1) };
+		int[] fruitTotals = { 100, 500, 1000, 5000, 10000 };
+		for (int i = 0; i < fruitTotals.Length; i++) achievements.Add(Achievement("FruitTotal" + i, fruitTotals[i]));
+		foreach (var id in animals.SelectMany(a => new[] { a.Archetype.NoFruitAchievement, a.Archetype.JumpOverHiveAchievement }).Distinct())
+			achievements.Add(Achievement(id, 1));
+		achievements.Add(Achievement("BramblesSmashed", 20));
+		achievements.Add(Achievement("AnimalsRescued", 5));
+		achievements.Add(Achievement("TargetsHit", 3));
+		scene.GamingConfig.Achievements = achievements.ToArray();
+
+		var go = new GameObject("Stat Achievements");
+		go.SetActive(false);
+		var trigger = go.AddComponent<StatAchievementTrigger>();
+		trigger.StatCounter = scene.Hero.RunStats;
+		trigger.Hooks = new[]
+		{
+			new StatAchievementTrigger.Hook { StatName = "BramblesSmashed", AchievementId = "BramblesSmashed" },
+			new StatAchievementTrigger.Hook { StatName = "AnimalsRescued", AchievementId = "AnimalsRescued" },
+			new StatAchievementTrigger.Hook { StatName = "TargetsHit", AchievementId = "TargetsHit" },
+		};
+		go.SetActive(true);
+	}
+
+	static Purchasable Product(GameObject store, string id, ProductType type, string price, string title, string shortName, string description, int fruit, string icon)
 	{
 		UnityPurchasing.Catalog[id] = new ProductMetadata(price, title, description);
 		var product = Child<Purchasable>(store, title);
@@ -461,7 +507,7 @@ public class MainScene
 		button.Icon = Tex(icon, 128, 128);
 		button.FruitAmount = fruit;
 		button.Name = title;
-		button.ShortName = fruit != 0 ? fruit.ToString() : title.Split(' ')[0].ToLowerInvariant();
+		button.ShortName = shortName;
 		button.Description = description;
 		product.Button = button;
 		return product;
@@ -862,6 +908,7 @@ public class MainScene
 		AnimalUnlock(unlocks, "Frog", "Leaps over anything.", 2000, 250, jump, charge, health).Archetype.BaseFeatures.Raise(AnimalFeatures.Feature.JumpSpeed, 2f);
 
 		BuildThemes(scene, unlocks);
+		BuildStore(scene, unlocks);
 		unlocks.SetActive(true);
 	}
 

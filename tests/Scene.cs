@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -18,6 +19,9 @@ public static class Scene
 	public static void Empty(string prefsFolder = null, int seed = 1)
 	{
 		Engine.Reset();
+		// The purchase manager keeps its store controller in static fields and initialises only while they are empty.
+		foreach (var field in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+			typeof(PurchaseManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Application.persistentDataPath = prefsFolder ?? NewPrefsFolder();
 		UnityEngine.Random.InitState(seed);
 	}
