@@ -153,3 +153,52 @@ public class TrophyTests
 		Assert.Equal(expected, Progress(id));
 	}
 }
+
+public class SavedProgressTests
+{
+	[Fact]
+	public void ProgressSurvivesStoppingAndStartingWithTheSamePrefsFolder()
+	{
+		string prefs = Scene.NewPrefsFolder();
+		var scene = Scene.Start(prefs);
+		var unlocks = scene.UnlocksManager;
+		unlocks.TutorialState = UnlocksManager.TutorialStates.Off;
+		scene.Menus.GotoMenu(scene.InGameUI);
+		Scene.Run(1.5f);
+		scene.FruitPrefab.Place(scene.StartIsland, new Vector2(scene.Hero.Position.x + 2f - scene.StartIsland.Position.x, 0f));
+		Scene.Run(0.5f);
+		scene.Composer.EndRound();
+		scene.IslandCollection.BeginRound(scene.Hero.transform);
+		Scene.Run(3f + scene.Hero.GameOverDelay);
+		int score = scene.Game.Score;
+
+		UnlockAnimal pig = unlocks.Animals[1];
+		UnlockTheme winter = unlocks.Themes[1];
+		unlocks.AddFruitCurrency(pig.Cost + winter.Cost, UnlocksManager.FruitIncomeDomains.Bought);
+		unlocks.AttemptUnlock(pig, null);
+		Scene.Run(0.5f);
+		Scene.Click("yes");
+		pig.LevelUpUpgrade(0);
+		scene.Game.SetStartHero(pig);
+		unlocks.DoUnlock(winter);
+		scene.ThemeManager.SetTheme(winter.Theme);
+		scene.MusicPlayer.ChangeMuted(true);
+		scene.SoundPlayer.ChangeMuted(true);
+		VibrationManager.Instance.IsMuted = true;
+		scene.QualityManager.HighQuality = false;
+		// Stopping the host, as Unity does on quitting, saves PlayerPrefs.
+		Engine.Broadcast("OnApplicationQuit");
+		PlayerPrefs.Save();
+
+		scene = Scene.Start(prefs);
+		unlocks = scene.UnlocksManager;
+		Assert.Equal(1, unlocks.FruitCurrency);
+		Assert.True(unlocks.Animals[1].Unlocked && unlocks.Themes[1].Unlocked);
+		Assert.Equal(1, unlocks.Animals[1].UpgradeLevels[0]);
+		Assert.Equal(pig.name, scene.Hero.name);
+		Assert.Equal(winter.Theme.Name, scene.ThemeManager.CurrentTheme.Name);
+		Assert.True(scene.MusicPlayer.IsMuted && scene.SoundPlayer.IsMuted && VibrationManager.Instance.IsMuted);
+		Assert.False(scene.QualityManager.HighQuality);
+		Assert.Equal((score, score), (scene.Social.AllTimeHighScore, scene.Social.DailyHighScore));
+	}
+}
