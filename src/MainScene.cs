@@ -901,7 +901,7 @@ public class MainScene
 		var rescue = UpgradePath("Rescue", "rescue", "More fruit from freed animals.", AnimalFeatures.Feature.FruitFromAnimals, 5f);
 
 		// The first starts unlocked, the rest cost fruit; the animal sold in the store joins them
-		// here, with its product, before the manager wakes.
+		// in BuildStore, with its product, before the manager wakes.
 		AnimalUnlock(unlocks, "Lion", "King of the islands.", 0, 100, speed, boost, health);
 		AnimalUnlock(unlocks, "Pig", "Tough, and loves company.", 500, 150, health, regen, rescue);
 		AnimalUnlock(unlocks, "Rabbit", "Quick on its feet.", 1000, 200, speed, jump, boost).Archetype.BaseFeatures.Raise(AnimalFeatures.Feature.RunSpeed, 1f);
