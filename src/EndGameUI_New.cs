@@ -506,8 +506,8 @@ public class EndGameUI_New : ContentMenu
     string scoreUrl = "http://studio.example/p/animaldash/i.php?key=" + hashedScore;
 
     UriBuilder fb = new UriBuilder("https", "www.facebook.com");
-    fb.Path = "/dialog/feed"
-      + "?app_id=YOUR_FACEBOOK_APP_ID"
+    fb.Path = "/dialog/feed";
+    fb.Query = "app_id=YOUR_FACEBOOK_APP_ID"
       + "&name=" + Uri.EscapeUriString("Animal Dash!")
       + "&caption=" + Uri.EscapeUriString("Northwind Games")
       + "&description=" + Uri.EscapeUriString(animal + " dashed through " + GameScore + "m of " + theme + ", you wont believe what happened next!")
@@ -539,8 +539,8 @@ public class EndGameUI_New : ContentMenu
 
 
     UriBuilder twitter = new UriBuilder("https", "twitter.com");
-    twitter.Path = "/intent/tweet/"
-      + "?text=" + Uri.EscapeUriString("Scored " + GameScore + " with #" + animal)
+    twitter.Path = "/intent/tweet/";
+    twitter.Query = "text=" + Uri.EscapeDataString("Scored " + GameScore + " with #" + animal)
       + "&url=" + Uri.EscapeUriString("http://studio.example/p/animaldash/t.php?key=" + hashedScore)
       + "&hashtags=" + Uri.EscapeUriString(string.Join(",", hashtags.ToArray()))
       + "&related=" + Uri.EscapeUriString("northwindgames");

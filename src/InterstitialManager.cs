@@ -122,6 +122,7 @@ public class InterstitialManager : MonoBehaviour {
 	private void ShowInterstitual()
 	{
 		interstitual.Show();
+		NotifyAdViewed();
 		// Requests the next ad right after showing so one is ready for a later attempt.
 		Load();
 	}

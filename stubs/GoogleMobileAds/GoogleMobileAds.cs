@@ -1,5 +1,5 @@
 // Stand-in for GoogleMobileAds.Api (AdMob interstitials): plain. Loading raises OnAdLoaded (or
-// OnAdFailedToLoad when a test turns Fill off); Show raises OnAdOpening and counts the view.
+// OnAdFailedToLoad when a test turns Fill off); Show prints, raises OnAdOpening and counts the view.
 // AdFailedToLoadEventArgs and CustomNativeEventArgs are the game's own copies in src/, out of this
 // assembly's reach, so a failed load passes plain EventArgs.
 using System;
@@ -37,6 +37,7 @@ namespace GoogleMobileAds.Api
 		public void Show()
 		{
 			ShownCount++;
+			UnityEngine.Debug.Log("[Interstitial] " + AdUnitId + " shown");
 			if (OnAdOpening != null) OnAdOpening(this, EventArgs.Empty);
 		}
 	}
