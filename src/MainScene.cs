@@ -59,6 +59,7 @@ public class MainScene
 		BuildSound(scene);
 		BuildMenus(scene);
 		BuildIslands(scene);
+		BuildWaterEffects(scene);
 		BuildAnimals(scene);
 		BuildGame(scene);
 		BuildAchievements(scene);
@@ -575,6 +576,40 @@ public class MainScene
 		scene.StartIsland = builder.Finish(new Vector2(-20f, 0f)).Island;
 		scene.StartIsland.IsPermanent = true;
 		scene.IslandCollection.Add(scene.StartIsland);
+	}
+
+	/// <summary>
+	/// The water's templates: the ripple of a splash, the ripple of a skip and the wake, and the
+	/// splash sound.
+	/// </summary>
+	static void BuildWaterEffects(MainScene scene)
+	{
+		scene.Water.RipplePrefab = RipplePrefab("Ripple").transform;
+		scene.Water.SkipPrefab = RipplePrefab("Skip Ripple").transform;
+		scene.Water.SplashSound = Sound("splash");
+
+		var wake = Engine.Prefab("Wake").AddComponent<Wake>();
+		wake.LineRenderer = Make<LineRenderer>("Trail", wake.transform);
+		wake.LineRenderer.transform.localPosition = new Vector3(0f, 0.05f, 0f);
+		wake.Ripple = RippleQuad("Ripple", wake.transform);
+		scene.Water.WakePrefab = wake;
+	}
+
+	static Ripple RipplePrefab(string name)
+	{
+		var ripple = Engine.Prefab(name).AddComponent<Ripple>();
+		ripple.Ripple1 = RippleQuad("Ripple1", ripple.transform);
+		ripple.Ripple2 = RippleQuad("Ripple2", ripple.transform);
+		ripple.Splash1 = RippleQuad("Splash1", ripple.transform);
+		ripple.Splash2 = RippleQuad("Splash2", ripple.transform);
+		return ripple;
+	}
+
+	static Transform RippleQuad(string name, Transform parent)
+	{
+		var quad = Make<MeshRenderer>(name, parent);
+		quad.sharedMaterial = new Material(Shader.Find("Water/Ripple")) { name = "ripple" };
+		return quad.transform;
 	}
 
 	static AnimalVisuals VisualsPrefab(string name)
