@@ -39,6 +39,8 @@ public class RoundTests
 	public void TheMainMenuShowsTheTitleItsButtonsTheFruitCounterAndTheLogin()
 	{
 		scene = Scene.Start();
+		// The backend is static: a login from an earlier test would outlive the restart.
+		DORDETEC.Gaming.Logout();
 		scene.UnlocksManager.FruitCurrency = 250;
 		Scene.Run(3f);
 
