@@ -55,6 +55,7 @@ public class Animal : Actor
 	private float megaBoostTimer;
 	private float magnetTimer;
 	private float scoreMultiplierTimer;
+	private bool slidingDown;
 
 	public float Boost { get; private set; }
 	public float HP { get; private set; }
@@ -99,6 +100,7 @@ public class Animal : Actor
 		tutorialEnd = tutorial ? float.PositiveInfinity : float.NegativeInfinity;
 		Velocity = Vector2.zero;
 		Runner = null;
+		slidingDown = false;
 		SetBubbleCounter(0);
 		RunStats.Reset();
 
@@ -116,6 +118,7 @@ public class Animal : Actor
 		TimeSinceObstacle = 0f;
 		Velocity = Vector2.zero;
 		Runner = null;
+		slidingDown = false;
 
 		if (island != null)
 		{
@@ -166,7 +169,7 @@ public class Animal : Actor
 
 		// Taps on the left half jump and on the right half dash, where the tutorial draws its
 		// "Jump" and "Dash" buttons; taps on GUI controls are left to them.
-		if (Input.GetMouseButtonDown(0) && GUIUtility.hotControl == 0)
+		if (Input.GetMouseButtonUp(0) && GUIUtility.hotControl == 0)
 		{
 			if (Input.mousePosition.x < Screen.width * 0.5f) { jump = true; }
 			else { dash = true; }
@@ -207,14 +210,32 @@ public class Animal : Actor
 		// Actor never moves on its own: the run speed is set here and gravity pulls while airborne.
 		Velocity = new Vector2(speed, IsGrounded ? Velocity.y : Velocity.y - Gravity * dt);
 
+		if (slidingDown)
+		{
+			// Against an island's side the hero can only drop, until the water takes it.
+			Position += new Vector2(0f, Velocity.y * dt);
+			if (IsInWater) { slidingDown = false; NotifyWaterState(true); }
+			return;
+		}
+
 		base.UpdatePhysics(dt);
 	}
 
 	protected override bool NotifyCollision(Island island, Vector2 normal)
 	{
+		float fallSpeed = Velocity.y;
 		PlayMovementSound(LandSound);
 
-		return base.NotifyCollision(island, normal);
+		bool result = base.NotifyCollision(island, normal);
+
+		// A wall is no landing: the runner was dropped again, and the hero slides down the side.
+		if (!IsGrounded)
+		{
+			Velocity = new Vector2(Velocity.x, fallSpeed);
+			slidingDown = true;
+		}
+
+		return result;
 	}
 
 	protected override void NotifyMovement(Vector3 from, Vector3 to)

@@ -162,6 +162,26 @@ public class GameplayTests
 	}
 
 	[Fact]
+	public void AHeroThatMissesALedgeSlidesDownTheIslandsSideIntoTheWater()
+	{
+		BeginRound();
+		scene.Composer.EndRound();
+		scene.IslandCollection.BeginRound(Hero.transform);
+		var builder = new GameObject("Builder").AddComponent<IslandBuilder>();
+		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.AddSurfaceVertex(0, 0);
+		builder.AddSurfaceVertex(6, 0);
+		Island wall = builder.Finish(new Vector2(scene.StartIsland.RightX + 1.5f, scene.StartIsland.Position.y + scene.StartIsland.Bounds.yMax + 3f)).Island;
+		scene.IslandCollection.Add(wall);
+
+		RunUntil(() => Hero.IsDead);
+
+		Assert.True(Hero.IsDead);
+		Assert.True(Hero.Position.x < wall.LeftX);
+		Assert.True(Hero.Position.y < Water.WaterHeight);
+	}
+
+	[Fact]
 	public void ABubbleSkipsTheHeroOffTheWater()
 	{
 		BeginRound();
