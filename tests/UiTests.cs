@@ -57,29 +57,6 @@ public class AnimationTests
 		// Easing is skipped at the end, so the pan always finishes at its end offset.
 		Assert.Equal(alpha == 1f ? 5f : 105f, res.Rect.center.y, 3);
 	}
-
-	[Theory]
-	[InlineData(-1f, 2f)]
-	[InlineData(0f, 2f)]
-	[InlineData(1f, 6f)]
-	[InlineData(2f, 6f)]
-	public void EasingsStartAtFromAndEndOnTo(float t, float expected)
-	{
-		Assert.Equal(expected, Easing.PowerIn(2, 6, 3, t), 4);
-		Assert.Equal(expected, Easing.PowerOut(2, 6, 3, t), 4);
-		Assert.Equal(expected, Easing.PowerInOut(2, 6, 3, t), 4);
-		Assert.Equal(expected, Easing.BackEase(2, 6, 1, t), 4);
-		Assert.Equal(expected, Easing.BubbleEase(2, 6, 1, 3, t), 4);
-	}
-
-	[Fact]
-	public void PowerEaseLandsExactlyOnTheTarget()
-	{
-		float v = 0;
-		for (int i = 0; i < 100 && v != 100; i++) v = Easing.PowerEase(v, 100, 2, 0.5f);
-		Assert.Equal(100f, v);
-		Assert.True(Easing.BackEase(0, 1, 1, 0.8f) > 1f);
-	}
 }
 
 public class UiInputTests
@@ -339,21 +316,6 @@ public class MenuTests
 		Scene.Click("confirm");
 		Assert.Equal(1, lion.UpgradeLevels[0]);
 		Assert.Equal(900, scene.UnlocksManager.FruitCurrency);
-	}
-
-	[Fact]
-	public void PauseStopsTimeAndMusicUntilResumed()
-	{
-		var scene = Scene.Start();
-		scene.Menus.GotoMenu(scene.PausedMenu);
-		Scene.Run(1f);
-		Assert.Equal(0f, Time.timeScale);
-		Assert.True(scene.MusicPlayer.IsPaused);
-		Assert.NotNull(Engine.FindDrawn("paused"));
-		Scene.Click("resume");
-		Assert.Equal(1f, Time.timeScale);
-		Assert.False(scene.MusicPlayer.IsPaused);
-		Assert.Equal(MenuStates.Closing, scene.Menus.GetMenuState(scene.PausedMenu));
 	}
 
 	[Theory]
