@@ -5,7 +5,7 @@ using System;
 
 namespace UnityEngine.Advertisements
 {
-	public enum ShowResult { Failed, Skipped, Finished }
+	public enum ShowResult { Finished }
 
 	public class ShowOptions
 	{
@@ -14,8 +14,8 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		public static bool isSupported { get; set; } = true;
-		public static bool isInitialized { get; set; } = true;
+		public static bool isSupported { get; } = true;
+		public static bool isInitialized { get; } = true;
 		/// <summary>Stand-in only: whether IsReady answers true.</summary>
 		public static bool Ready { get; set; } = true;
 

@@ -6,13 +6,11 @@ using System.Linq;
 
 public class Playtomic
 {
-	public static string PublicKey, PrivateKey, ApiUrl;
 	public static PLeaderboards Leaderboards { get; } = new PLeaderboards();
 	public static PAchievements Achievements { get; } = new PAchievements();
 
 	public static void Initialize(string publickey, string privatekey, string apiurl)
 	{
-		PublicKey = publickey; PrivateKey = privatekey; ApiUrl = apiurl;
 	}
 }
 

@@ -29,7 +29,6 @@ namespace UnityEngine
 		internal static List<Event> frameEvents = new List<Event>();
 		internal static List<DrawnItem> drawing = new List<DrawnItem>();
 		internal static Vector2 mouse;
-		internal static bool mouseHeld;
 
 		/// <summary>What the last frame drew during its Repaint pass, in screen pixels (top-left origin).</summary>
 		public static List<DrawnItem> Drawn { get; private set; } = new List<DrawnItem>();
@@ -46,7 +45,7 @@ namespace UnityEngine
 			invokes.RemoveAll(i => i.owner.destroyed); coroutines.RemoveAll(c => c.owner.destroyed);
 			destroyQueue.Clear(); touching.Clear(); pending.Clear(); later.Clear(); frameEvents.Clear();
 			Drawn = new List<DrawnItem>(); OpenedUrls.Clear(); AudioSource.Played.Clear();
-			Time.timeScale = 1f; mouseHeld = false;
+			Time.timeScale = 1f;
 		}
 
 		static GameObject Root(GameObject o) { return o.transform.parent == null ? o : Root(o.transform.parent.gameObject); }
@@ -315,7 +314,6 @@ namespace UnityEngine
 
 		internal static void AddInvoke(MonoBehaviour b, string name, float delay) { invokes.Add((b, name, Time.time + delay)); }
 		internal static void CancelInvoke(MonoBehaviour b, string name) { invokes.RemoveAll(i => i.owner == b && (name == null || i.name == name)); }
-		internal static bool IsInvoking(MonoBehaviour b, string name) { return invokes.Any(i => i.owner == b && i.name == name); }
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
 		{
@@ -416,11 +414,7 @@ namespace UnityEngine
 			pending.AddRange(later);
 			later.Clear();
 			foreach (var e in frameEvents)
-			{
 				if (e.type != EventType.KeyDown) mouse = e.screenPosition;
-				if (e.type == EventType.MouseDown) mouseHeld = true;
-				if (e.type == EventType.MouseUp) mouseHeld = false;
-			}
 
 			Triggers();
 			foreach (var b in FindAll<MonoBehaviour>().Where(b => b.enabled && !b.started).ToArray())

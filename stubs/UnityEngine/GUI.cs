@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12, keyDown = 4 }
+	public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, Repaint = 7, Layout = 8, Used = 12, keyDown = 4 }
 
 	public enum KeyCode
 	{
@@ -15,7 +15,7 @@ namespace UnityEngine
 		KeypadEnter = 271, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { MiddleLeft, MiddleCenter, LowerLeft, LowerCenter }
 
 	public class Event
 	{
@@ -23,15 +23,12 @@ namespace UnityEngine
 		internal Vector2 screenPosition;
 		public EventType type;
 		public KeyCode keyCode;
-		public int button;
 
 		/// <summary>The pointer in the current GUI space: screen pixels under the inverse of GUI.matrix, less the open groups' offsets.</summary>
 		public Vector2 mousePosition
 		{
 			get { return (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screenPosition) - GUI.GroupOffset; }
 		}
-		public bool isMouse { get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseDrag; } }
-		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
 		public void Use() { type = EventType.Used; }
 	}
 
@@ -40,10 +37,8 @@ namespace UnityEngine
 	{
 		public string text;
 		public Texture image;
-		public string tooltip = "";
 		public GUIContent() { }
 		public GUIContent(string text) { this.text = text; }
-		public GUIContent(Texture image) { this.image = image; }
 		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
 	}
 
@@ -59,14 +54,8 @@ namespace UnityEngine
 		public TextAnchor alignment;
 		public bool wordWrap;
 		public int fontSize;
-		public string name = "";
 
 		public GUIStyle() { }
-		public GUIStyle(GUIStyle other)
-		{
-			normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
-			alignment = other.alignment; wordWrap = other.wordWrap; fontSize = other.fontSize; name = other.name;
-		}
 
 		// Text is measured with a fixed character size: half the font size wide, the font size high.
 		int Size { get { return fontSize > 0 ? fontSize : 16; } }
@@ -82,12 +71,10 @@ namespace UnityEngine
 			int perLine = Mathf.Max(1, (int)(width / (Size * 0.5f)));
 			return (content.text ?? "").Split('\n').Sum(l => Mathf.Max(1, (l.Length + perLine - 1) / perLine)) * lineHeight;
 		}
-		public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { GUI.Label(position, content, this); }
 	}
 
 	public class GUISkin : ScriptableObject
 	{
-		public GUIStyle label = new GUIStyle();
 	}
 
 	public static class GUI
@@ -95,7 +82,6 @@ namespace UnityEngine
 		static readonly Stack<Rect> groups = new Stack<Rect>();
 		public static Color color = Color.white;
 		public static int depth;
-		public static bool enabled = true;
 		public static GUISkin skin;
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
@@ -103,7 +89,7 @@ namespace UnityEngine
 
 		internal static void BeginPass()
 		{
-			matrix = Matrix4x4.identity; color = Color.white; depth = 0; enabled = true;
+			matrix = Matrix4x4.identity; color = Color.white; depth = 0;
 			groups.Clear();
 		}
 
@@ -128,7 +114,6 @@ namespace UnityEngine
 
 		public static void DrawTexture(Rect position, Texture image) { RecordDraw(position, image, null); }
 		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { RecordDraw(position, image, null); }
-		public static void Label(Rect position, string text) { Label(position, new GUIContent(text), skin != null ? skin.label : new GUIStyle()); }
 		public static void Label(Rect position, string text, GUIStyle style) { Label(position, new GUIContent(text), style); }
 		public static void Label(Rect position, GUIContent content, GUIStyle style)
 		{
@@ -165,13 +150,9 @@ namespace UnityEngine
 
 		/// <summary>Pixels, origin at the bottom-left.</summary>
 		public static Vector3 mousePosition { get { return new Vector3(Engine.mouse.x, Screen.height - Engine.mouse.y, 0f); } }
-		public static bool GetMouseButton(int button) { return button == 0 && Engine.mouseHeld; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && Frame.Any(e => e.type == EventType.MouseDown); }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && Frame.Any(e => e.type == EventType.MouseUp); }
 		public static bool GetKeyDown(KeyCode key) { return Pressed(key); }
-		public static bool GetKey(KeyCode key) { return Pressed(key); }
 		public static bool GetButtonDown(string buttonName) { return Pressed(Button(buttonName)); }
-		public static bool GetButton(string buttonName) { return Pressed(Button(buttonName)); }
 		public static float GetAxisRaw(string axisName) { return Pressed(Button(axisName)) ? 1f : 0f; }
 	}
 }

@@ -8,15 +8,9 @@ namespace UnityEngine {
 	public struct Vector2 : IEquatable<Vector2> {
 		public float x, y;
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
-		public float this[int i] {
-			get => i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException();
-			set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException(); }
-		}
 		public static Vector2 zero => new Vector2(0, 0);
 		public static Vector2 one => new Vector2(1, 1);
 		public static Vector2 up => new Vector2(0, 1);
-		public static Vector2 down => new Vector2(0, -1);
-		public static Vector2 left => new Vector2(-1, 0);
 		public static Vector2 right => new Vector2(1, 0);
 		public float magnitude => MathF.Sqrt(x * x + y * y);
 		public float sqrMagnitude => x * x + y * y;
@@ -27,20 +21,13 @@ namespace UnityEngine {
 		public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		public static Vector2 MoveTowards(Vector2 a, Vector2 b, float maxDelta) { var d = b - a; float m = d.magnitude; return m <= maxDelta || m == 0 ? b : a + d / m * maxDelta; }
 		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 		public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y));
-		public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y));
-		public static float Angle(Vector2 a, Vector2 b) { float d = MathF.Sqrt(a.sqrMagnitude * b.sqrMagnitude); return d < 1e-15f ? 0 : MathF.Acos(Mathf.Clamp(Dot(a, b) / d, -1, 1)) * Mathf.Rad2Deg; }
-		public static Vector2 ClampMagnitude(Vector2 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
 		public bool Equals(Vector2 o) => x.Equals(o.x) && y.Equals(o.y);
@@ -54,22 +41,13 @@ namespace UnityEngine {
 		public float x, y, z;
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
-		public float this[int i] {
-			get => i == 0 ? x : i == 1 ? y : i == 2 ? z : throw new IndexOutOfRangeException();
-			set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else throw new IndexOutOfRangeException(); }
-		}
 		public static Vector3 zero => new Vector3(0, 0, 0);
 		public static Vector3 one => new Vector3(1, 1, 1);
 		public static Vector3 up => new Vector3(0, 1, 0);
-		public static Vector3 down => new Vector3(0, -1, 0);
-		public static Vector3 left => new Vector3(-1, 0, 0);
 		public static Vector3 right => new Vector3(1, 0, 0);
 		public static Vector3 forward => new Vector3(0, 0, 1);
-		public static Vector3 back => new Vector3(0, 0, -1);
 		public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
 		public float sqrMagnitude => x * x + y * y + z * z;
-		public float SqrMagnitude() => sqrMagnitude;
-		public Vector3 normalized { get { var v = this; v.Normalize(); return v; } }
 		public void Normalize() { float m = magnitude; this = m > 1e-5f ? this / m : zero; }
 		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
@@ -80,13 +58,9 @@ namespace UnityEngine {
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
 		public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
-		public static float Angle(Vector3 a, Vector3 b) { float d = MathF.Sqrt(a.sqrMagnitude * b.sqrMagnitude); return d < 1e-15f ? 0 : MathF.Acos(Mathf.Clamp(Dot(a, b) / d, -1, 1)) * Mathf.Rad2Deg; }
-		public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-		public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
@@ -100,10 +74,6 @@ namespace UnityEngine {
 	public struct Vector4 : IEquatable<Vector4> {
 		public float x, y, z, w;
 		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-		public Vector4(float x, float y, float z) : this(x, y, z, 0) {}
-		public static Vector4 zero => new Vector4(0, 0, 0, 0);
-		public static bool operator ==(Vector4 a, Vector4 b) { float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z, dw = a.w - b.w; return dx * dx + dy * dy + dz * dz + dw * dw < 9.99999944E-11f; }
-		public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
 		public bool Equals(Vector4 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
 		public override bool Equals(object o) => o is Vector4 v && Equals(v);
 		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
@@ -121,19 +91,8 @@ namespace UnityEngine {
 		}
 		// Unity's order: z, then x, then y (world axes); angles in radians.
 		public static Quaternion EulerRotation(float x, float y, float z) => AngleAxis(y * Mathf.Rad2Deg, Vector3.up) * AngleAxis(x * Mathf.Rad2Deg, Vector3.right) * AngleAxis(z * Mathf.Rad2Deg, Vector3.forward);
-		public static Quaternion EulerRotation(Vector3 e) => EulerRotation(e.x, e.y, e.z);
 		public static Quaternion Euler(float x, float y, float z) => EulerRotation(x * Mathf.Deg2Rad, y * Mathf.Deg2Rad, z * Mathf.Deg2Rad);
-		public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-		public Vector3 eulerAngles {
-			get {
-				float r12 = 2 * (y * z - w * x), r02 = 2 * (x * z + w * y), r22 = 1 - 2 * (x * x + y * y), r10 = 2 * (x * y + w * z), r11 = 1 - 2 * (x * x + z * z);
-				static float D(float rad) => Mathf.Repeat(rad * Mathf.Rad2Deg, 360);
-				return new Vector3(D(MathF.Asin(Mathf.Clamp(-r12, -1, 1))), D(MathF.Atan2(r02, r22)), D(MathF.Atan2(r10, r11)));
-			}
-			set => this = Euler(value);
-		}
 		public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
 			a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
 			a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
@@ -145,8 +104,6 @@ namespace UnityEngine {
 			var t = Vector3.Cross(u, v) * 2;
 			return v + t * q.w + Vector3.Cross(u, t);
 		}
-		public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 		public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
 		public override bool Equals(object o) => o is Quaternion q && Equals(q);
 		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
@@ -163,7 +120,6 @@ namespace UnityEngine {
 		public float this[int index] { get => m[index]; set => m[index] = value; }
 		public static Matrix4x4 zero => default;
 		public static Matrix4x4 identity { get { var r = new Matrix4x4(); r[0, 0] = r[1, 1] = r[2, 2] = r[3, 3] = 1; return r; } }
-		public Vector4 GetColumn(int c) => new Vector4(this[0, c], this[1, c], this[2, c], this[3, c]);
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
 			float x = q.x, y = q.y, z = q.z, w = q.w;
 			var r = identity;
@@ -183,15 +139,7 @@ namespace UnityEngine {
 					r[i, j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
 			return r;
 		}
-		public static Vector4 operator *(Matrix4x4 a, Vector4 v) {
-			float R(int i) => a[i, 0] * v.x + a[i, 1] * v.y + a[i, 2] * v.z + a[i, 3] * v.w;
-			return new Vector4(R(0), R(1), R(2), R(3));
-		}
 		public Vector3 MultiplyPoint3x4(Vector3 p) => MultiplyVector(p) + new Vector3(this[0, 3], this[1, 3], this[2, 3]);
-		public Vector3 MultiplyPoint(Vector3 p) {
-			var v = this * new Vector4(p.x, p.y, p.z, 1);
-			return new Vector3(v.x, v.y, v.z) / v.w;
-		}
 		public Vector3 MultiplyVector(Vector3 v) => new Vector3(
 			this[0, 0] * v.x + this[0, 1] * v.y + this[0, 2] * v.z,
 			this[1, 0] * v.x + this[1, 1] * v.y + this[1, 2] * v.z,
@@ -219,8 +167,6 @@ namespace UnityEngine {
 				return r;
 			}
 		}
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
 		public bool Equals(Matrix4x4 o) { for (int i = 0; i < 16; i++) if (!this[i].Equals(o[i])) return false; return true; }
 		public override bool Equals(object o) => o is Matrix4x4 x && Equals(x);
 		public override int GetHashCode() { var h = new HashCode(); for (int i = 0; i < 16; i++) h.Add(this[i]); return h.ToHashCode(); }
@@ -230,7 +176,6 @@ namespace UnityEngine {
 		float xmin, ymin, w, h;
 		public Rect(float x, float y, float width, float height) { xmin = x; ymin = y; w = width; h = height; }
 		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) {}
-		public static Rect zero => new Rect(0, 0, 0, 0);
 		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 		public float x { get => xmin; set => xmin = value; }
 		public float y { get => ymin; set => ymin = value; }
@@ -239,16 +184,12 @@ namespace UnityEngine {
 		public Vector2 position { get => new Vector2(xmin, ymin); set { xmin = value.x; ymin = value.y; } }
 		public Vector2 size { get => new Vector2(w, h); set { w = value.x; h = value.y; } }
 		public Vector2 center { get => new Vector2(xmin + w / 2, ymin + h / 2); set { xmin = value.x - w / 2; ymin = value.y - h / 2; } }
-		public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
-		public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
 		public float xMin { get => xmin; set { float m = xMax; xmin = value; w = m - xmin; } }
 		public float yMin { get => ymin; set { float m = yMax; ymin = value; h = m - ymin; } }
 		public float xMax { get => xmin + w; set => w = value - xmin; }
 		public float yMax { get => ymin + h; set => h = value - ymin; }
 		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
 		public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
-		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 		public bool Equals(Rect o) => xmin.Equals(o.xmin) && ymin.Equals(o.ymin) && w.Equals(o.w) && h.Equals(o.h);
 		public override bool Equals(object o) => o is Rect r && Equals(r);
 		public override int GetHashCode() => HashCode.Combine(xmin, ymin, w, h);
@@ -261,25 +202,14 @@ namespace UnityEngine {
 		public Color(float r, float g, float b) : this(r, g, b, 1) {}
 		public static Color red => new Color(1, 0, 0);
 		public static Color green => new Color(0, 1, 0);
-		public static Color blue => new Color(0, 0, 1);
 		public static Color white => new Color(1, 1, 1);
 		public static Color black => new Color(0, 0, 0);
-		public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
-		public static Color cyan => new Color(0, 1, 1);
-		public static Color magenta => new Color(1, 0, 1);
-		public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-		public static Color grey => gray;
 		public static Color clear => new Color(0, 0, 0, 0);
 		public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-		public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
 		public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
 		public static Color operator *(Color x, float f) => new Color(x.r * f, x.g * f, x.b * f, x.a * f);
-		public static Color operator *(float f, Color x) => x * f;
-		public static Color operator /(Color x, float f) => new Color(x.r / f, x.g / f, x.b / f, x.a / f);
-		public static bool operator ==(Color x, Color y) => new Vector4(x.r, x.g, x.b, x.a) == new Vector4(y.r, y.g, y.b, y.a);
-		public static bool operator !=(Color x, Color y) => !(x == y);
 		public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
 		public override bool Equals(object o) => o is Color c && Equals(c);
 		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
@@ -289,11 +219,9 @@ namespace UnityEngine {
 	public struct Bounds : IEquatable<Bounds> {
 		public Vector3 center, extents;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-		public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
 		public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
 		public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
 		public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
-		public bool Contains(Vector3 p) { Vector3 a = min, b = max; return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z; }
 		public bool Intersects(Bounds o) { Vector3 a = min, b = max, c = o.min, d = o.max; return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z; }
 		public bool Equals(Bounds o) => center.Equals(o.center) && extents.Equals(o.extents);
 		public override bool Equals(object o) => o is Bounds b && Equals(b);
@@ -303,24 +231,16 @@ namespace UnityEngine {
 
 	public static class Mathf {
 		public const float PI = MathF.PI, Deg2Rad = MathF.PI / 180, Rad2Deg = 180 / MathF.PI;
-		public const float Infinity = float.PositiveInfinity, NegativeInfinity = float.NegativeInfinity, Epsilon = float.Epsilon;
 		public static float Abs(float f) => Math.Abs(f);
 		public static int Abs(int i) => Math.Abs(i);
-		public static float Sqrt(float f) => MathF.Sqrt(f);
 		public static float Pow(float f, float p) => MathF.Pow(f, p);
 		public static float Exp(float p) => MathF.Exp(p);
-		public static float Log(float f) => MathF.Log(f);
-		public static float Log(float f, float p) => MathF.Log(f, p);
 		public static float Sin(float f) => MathF.Sin(f);
 		public static float Cos(float f) => MathF.Cos(f);
-		public static float Tan(float f) => MathF.Tan(f);
-		public static float Asin(float f) => MathF.Asin(f);
 		public static float Acos(float f) => MathF.Acos(f);
-		public static float Atan(float f) => MathF.Atan(f);
 		public static float Atan2(float y, float x) => MathF.Atan2(y, x);
 		public static float Sign(float f) => f >= 0 ? 1 : -1;
 		public static float Floor(float f) => MathF.Floor(f);
-		public static float Ceil(float f) => MathF.Ceiling(f);
 		public static float Round(float f) => MathF.Round(f);
 		public static int FloorToInt(float f) => (int)MathF.Floor(f);
 		public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
@@ -330,18 +250,13 @@ namespace UnityEngine {
 		public static float Min(params float[] v) { if (v.Length == 0) return 0; float m = v[0]; foreach (var f in v) if (f < m) m = f; return m; }
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static int Max(int a, int b) => a > b ? a : b;
-		public static float Max(params float[] v) { if (v.Length == 0) return 0; float m = v[0]; foreach (var f in v) if (f > m) m = f; return m; }
 		public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
 		public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
 		public static float Clamp01(float v) => v < 0 ? 0 : v > 1 ? 1 : v;
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-		public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0;
 		public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2 * t * t * t + 3 * t * t; return to * t + from * (1 - t); }
 		public static float MoveTowards(float cur, float target, float maxDelta) => Math.Abs(target - cur) <= maxDelta ? target : cur + Sign(target - cur) * maxDelta;
-		public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
-		public static float PingPong(float t, float length) { t = Repeat(t, length * 2); return length - Math.Abs(t - length); }
-		public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8);
 	}
 
 	// Seedable with InitState; otherwise seeded from the clock like Unity.
@@ -352,7 +267,6 @@ namespace UnityEngine {
 		public static float value => (float)(rng.Next(0x1000001) / (double)0x1000000);
 		public static float Range(float min, float max) => min + (max - min) * value;
 		public static int Range(int min, int max) => min == max ? min : min < max ? (int)(min + rng.NextInt64((long)max - min)) : (int)(min - rng.NextInt64((long)min - max));
-		public static Vector2 insideUnitCircle { get { float a = value * 2 * MathF.PI, r = MathF.Sqrt(value); return new Vector2(MathF.Cos(a) * r, MathF.Sin(a) * r); } }
 	}
 
 	public struct GradientColorKey {
@@ -360,17 +274,10 @@ namespace UnityEngine {
 		public GradientColorKey(Color col, float time) { color = col; this.time = time; }
 	}
 
-	public struct GradientAlphaKey {
-		public float alpha, time;
-		public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-	}
-
-	// Linear blend; colour keys give rgb, alpha keys give alpha (default opaque); key times clamp to 0..1.
+	// Linear blend of the colour keys' rgb, opaque; key times clamp to 0..1.
 	public class Gradient {
 		GradientColorKey[] ck = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
-		GradientAlphaKey[] ak = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
 		public GradientColorKey[] colorKeys { get => (GradientColorKey[])ck.Clone(); set => ck = (value ?? new GradientColorKey[0]).OrderBy(k => k.time).ToArray(); }
-		public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])ak.Clone(); set => ak = (value ?? new GradientAlphaKey[0]).OrderBy(k => k.time).ToArray(); }
 		static (int, int, float) Seg(int n, Func<int, float> time, float t) {
 			if (n == 0) return (-1, -1, 0);
 			if (t <= Mathf.Clamp01(time(0))) return (0, 0, 0);
@@ -383,9 +290,8 @@ namespace UnityEngine {
 		public Color Evaluate(float time) {
 			time = Mathf.Clamp01(time);
 			var (c0, c1, cf) = Seg(ck.Length, i => ck[i].time, time);
-			var (a0, a1, af) = Seg(ak.Length, i => ak[i].time, time);
 			var c = c0 < 0 ? Color.white : Color.LerpUnclamped(ck[c0].color, ck[c1].color, cf);
-			c.a = a0 < 0 ? 1 : Mathf.LerpUnclamped(ak[a0].alpha, ak[a1].alpha, af);
+			c.a = 1;
 			return c;
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's rendering, camera, animation, audio and particle types: they keep what is set on them and draw or play nothing (Unity is not on this machine).
+// Stand-in for UnityEngine's rendering, camera, animation, audio and particle types: they keep what the game reads back and draw or play nothing (Unity is not on this machine).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,15 +7,9 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine {
 	public class Shader : Object {
-		// Everything set through SetGlobal*, by name (Color, Vector4 or float).
-		public static readonly Dictionary<string, object> Globals = new Dictionary<string, object>();
 		public static Shader Find(string name) => new Shader { name = name };
-		public static void SetGlobalColor(string name, Color c) => Globals[name] = c;
-		public static void SetGlobalVector(string name, Vector4 v) => Globals[name] = v;
-		public static void SetGlobalFloat(string name, float f) => Globals[name] = f;
-		public static Color GetGlobalColor(string name) => Globals.TryGetValue(name, out var v) && v is Color c ? c : default;
-		public static Vector4 GetGlobalVector(string name) => Globals.TryGetValue(name, out var v) && v is Vector4 c ? c : default;
-		public static float GetGlobalFloat(string name) => Globals.TryGetValue(name, out var v) && v is float c ? c : 0;
+		public static void SetGlobalColor(string name, Color c) {}
+		public static void SetGlobalVector(string name, Vector4 v) {}
 	}
 
 	public class Material : Object {
@@ -34,7 +28,6 @@ namespace UnityEngine {
 		public void SetColor(string name, Color c) => props[name] = c;
 		public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
 		public void SetFloat(string name, float f) => props[name] = f;
-		public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0;
 		public void SetTexture(string name, Texture t) => props[name] = t;
 		public Texture GetTexture(string name) => props.TryGetValue(name, out var v) ? v as Texture : null;
 		public bool SetPass(int pass) => true;
@@ -118,19 +111,10 @@ namespace UnityEngine {
 
 	public class LineRenderer : Renderer {
 		Vector3[] points = new Vector3[0];
-		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
-		public float startWidth { get; set; } = 1;
-		public float endWidth { get; set; } = 1;
-		public int positionCount {
-			get => points.Length;
-			set { var a = new Vector3[Math.Max(0, value)]; Array.Copy(points, a, Math.Min(a.Length, points.Length)); points = a; }
-		}
-		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-		public void SetVertexCount(int count) => positionCount = count;
+		public void SetColors(Color start, Color end) {}
+		public void SetWidth(float start, float end) {}
+		public void SetVertexCount(int count) { var a = new Vector3[Math.Max(0, count)]; Array.Copy(points, a, Math.Min(a.Length, points.Length)); points = a; }
 		public void SetPosition(int index, Vector3 position) => points[index] = position;
-		public Vector3 GetPosition(int index) => points[index];
 	}
 
 	// Looks along its transform's forward (+z); viewport (0,0) is bottom-left; z of a projected point is the distance along the view direction.
@@ -139,8 +123,6 @@ namespace UnityEngine {
 		public static Camera current => main;
 		public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0);
 		public float fieldOfView { get; set; } = 60;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5;
 		public int pixelWidth => Screen.width;
@@ -175,34 +157,23 @@ namespace UnityEngine {
 		public static void DrawLine(Vector3 from, Vector3 to) {}
 	}
 
-	// Remembers the last state played, parameters, triggers and layer weights; per instance (a clone starts afresh, as in Unity).
+	// Remembers the last state played and its speed; per instance (a clone starts afresh, as in Unity).
 	public class Animator : Behaviour {
 		sealed class State {
-			public readonly Dictionary<string, object> P = new Dictionary<string, object>();
-			public readonly HashSet<string> Triggers = new HashSet<string>();
-			public readonly Dictionary<int, float> Layers = new Dictionary<int, float>();
-			public string Current, Trigger; public float Speed = 1;
+			public string Current; public float Speed = 1;
 		}
 		static readonly ConditionalWeakTable<Animator, State> states = new ConditionalWeakTable<Animator, State>();
 		State S => states.GetValue(this, _ => new State());
 		public float speed { get => S.Speed; set => S.Speed = value; }
 		public string CurrentState => S.Current;
-		public string LastTrigger => S.Trigger;
 		public void Play(string stateName) => S.Current = stateName;
-		public void SetBool(string name, bool value) => S.P[name] = value;
-		public bool GetBool(string name) => S.P.TryGetValue(name, out var v) && v is bool b && b;
-		public void SetFloat(string name, float value) => S.P[name] = value;
-		public float GetFloat(string name) => S.P.TryGetValue(name, out var v) && v is float f ? f : 0;
-		public void SetTrigger(string name) { S.Triggers.Add(name); S.Trigger = name; }
-		public void ResetTrigger(string name) => S.Triggers.Remove(name);
-		public bool IsTriggerSet(string name) => S.Triggers.Contains(name);
-		public void SetLayerWeight(int layer, float weight) => S.Layers[layer] = weight;
-		public float GetLayerWeight(int layer) => S.Layers.TryGetValue(layer, out var w) ? w : layer == 0 ? 1 : 0;
+		public void SetBool(string name, bool value) {}
+		public void SetFloat(string name, float value) {}
+		public void SetTrigger(string name) {}
+		public void SetLayerWeight(int layer, float weight) {}
 	}
 
 	public class AnimationState {
-		public AnimationState(string name) { this.name = name; }
-		public string name { get; set; }
 		public float speed { get; set; } = 1;
 	}
 
@@ -210,22 +181,19 @@ namespace UnityEngine {
 	public class Animation : Behaviour, IEnumerable {
 		string[] clips = new string[0];
 		static readonly ConditionalWeakTable<Animation, List<AnimationState>> states = new ConditionalWeakTable<Animation, List<AnimationState>>();
-		List<AnimationState> States => states.GetValue(this, a => a.clips.Select(c => new AnimationState(c)).ToList());
-		public string CurrentClip { get; private set; }
+		List<AnimationState> States => states.GetValue(this, a => a.clips.Select(c => new AnimationState()).ToList());
 		public void AddClip(string name) {
 			if (clips.Contains(name)) return;
 			clips = clips.Append(name).ToArray();
-			if (states.TryGetValue(this, out var l)) l.Add(new AnimationState(name));
+			if (states.TryGetValue(this, out var l)) l.Add(new AnimationState());
 		}
-		public AnimationState this[string name] => States.Find(s => s.name == name);
-		public bool Play(string animation) { CurrentClip = animation; return true; }
+		public bool Play(string animation) => true;
 		public IEnumerator GetEnumerator() => States.GetEnumerator();
 	}
 
 	public class AudioClip : Object {
 		public AudioClip() {}
-		public AudioClip(string name, float length = 0) { this.name = name; this.length = length; }
-		public float length { get; set; }
+		public AudioClip(string name) { this.name = name; }
 	}
 
 	public class AudioSource : Behaviour {
@@ -236,24 +204,19 @@ namespace UnityEngine {
 		public float volume { get; set; } = 1;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
-		public bool isPlaying { get; private set; }
-		public void Play() { if (clip == null) return; isPlaying = true; Played.Add(clip.name); }
-		public void Stop() { isPlaying = false; paused = false; }
-		bool paused;
-		public void Pause() { if (isPlaying) { isPlaying = false; paused = true; } }
-		public void UnPause() { if (paused) { isPlaying = true; paused = false; } }
+		public void Play() { if (clip != null) Played.Add(clip.name); }
+		public void Stop() {}
+		public void Pause() {}
+		public void UnPause() {}
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1) { if (clip != null) Played.Add(clip.name); }
 	}
 
 	public class AudioListener : Behaviour {
 		public static float volume { get; set; } = 1;
-		public static bool pause { get; set; }
 	}
 
 	public class ParticleSystem : Component {
 		public float startLifetime { get; set; } = 5;
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
+		public void Stop() {}
 	}
 }

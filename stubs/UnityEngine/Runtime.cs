@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get { return scale; } set { scale = Mathf.Max(0f, value); } }
@@ -22,7 +21,7 @@ namespace UnityEngine
 		internal static void Advance(float dt)
 		{
 			frameCount++;
-			unscaledDeltaTime = dt; unscaledTime += dt;
+			unscaledTime += dt;
 			deltaTime = dt * scale; time += deltaTime;
 		}
 	}
@@ -32,16 +31,14 @@ namespace UnityEngine
 		public static int width { get; private set; } = 1280;
 		public static int height { get; private set; } = 720;
 		public static float dpi { get; set; }
-		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
 	}
 
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WebGLPlayer, WP8Player }
+	public enum RuntimePlatform { OSXPlayer, IPhonePlayer, Android, LinuxEditor, WP8Player }
 
 	public static class Application
 	{
 		static string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IslandRunner");
 		public static bool isEditor { get { return true; } }
-		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
 		/// <summary>Setting it (stand-in only) reloads PlayerPrefs from the folder.</summary>
 		public static string persistentDataPath { get { return dataPath; } set { dataPath = value; PlayerPrefs.Load(); } }
@@ -79,13 +76,11 @@ namespace UnityEngine
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return TryGet(key, JsonValueKind.Array, out var v) ? v[0].GetInt32() : defaultValue; }
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { return TryGet(key, JsonValueKind.Number, out var v) ? v.GetSingle() : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return TryGet(key, JsonValueKind.String, out var v) ? v.GetString() : defaultValue; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 	}
 
 	public static class Debug
@@ -120,13 +115,11 @@ namespace UnityEngine
 		public static int GetQualityLevel() { return level ?? Mathf.Clamp(PlayerPrefs.GetInt(PrefsKey, names.Length - 1), 0, names.Length - 1); }
 		public static void SetQualityLevel(int index) { level = Mathf.Clamp(index, 0, names.Length - 1); PlayerPrefs.SetInt(PrefsKey, level.Value); }
 		internal static void Restart() { level = null; }
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { SetQualityLevel(index); }
 	}
 
 	public static class Handheld
 	{
-		public static int VibrationCount { get; private set; }
-		public static void Vibrate() { VibrationCount++; }
+		public static void Vibrate() { }
 	}
 
 	public class AndroidJavaObject : IDisposable
