@@ -7,10 +7,10 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
-	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+	public enum ProductType { Consumable, NonConsumable }
+	public enum PurchaseProcessingResult { Complete }
+	public enum PurchaseFailureReason { PaymentDeclined }
+	public enum InitializationFailureReason { }
 
 	public interface IPurchasingModule { }
 
@@ -38,7 +38,7 @@ namespace UnityEngine.Purchasing
 		{
 			string storeId;
 			if (storeIDs == null || !storeIDs.byStore.TryGetValue(GooglePlay.Name, out storeId)) storeId = id;
-			products.Add(new ProductDefinition(id, storeId, type));
+			products.Add(new ProductDefinition(id, storeId));
 			return this;
 		}
 	}
@@ -47,8 +47,7 @@ namespace UnityEngine.Purchasing
 	{
 		public string id { get; private set; }
 		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
-		public ProductDefinition(string id, string storeSpecificId, ProductType type) { this.id = id; this.storeSpecificId = storeSpecificId; this.type = type; }
+		public ProductDefinition(string id, string storeSpecificId) { this.id = id; this.storeSpecificId = storeSpecificId; }
 	}
 
 	public class ProductMetadata
@@ -110,16 +109,14 @@ namespace UnityEngine.Purchasing
 	{
 		/// <summary>Stand-in only: what the platform store knows of each product (price string, title, description), by product id.</summary>
 		public static readonly Dictionary<string, ProductMetadata> Catalog = new Dictionary<string, ProductMetadata>();
-		/// <summary>Stand-in only: when set, initialising fails with this reason.</summary>
-		public static InitializationFailureReason? InitializationFailure;
 		static int approved;
 
-		/// <summary>Stand-in only, for tests: the next purchase is paid (ProcessPurchase) instead of failing.</summary>
+		/// <summary>Stand-in only, for tests: the next purchase is paid (ProcessPurchase) instead of failing; a store set up afresh starts with none.</summary>
 		public static void ApproveNextPurchase() { approved++; }
 
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
-			if (InitializationFailure.HasValue) { listener.OnInitializeFailed(InitializationFailure.Value); return; }
+			approved = 0;
 			var products = builder.products.Select(d =>
 			{
 				ProductMetadata metadata;
