@@ -28,8 +28,6 @@ public class MainScene
 	public OptionsMenu OptionsMenu;
 	public AnimalSelectListMenu AnimalSelectMenu;
 	public ShopMenu ShopMenu;
-	public UnlockThemesMenu ThemesMenu;
-	public Overlay Overlay;
 	public QualityManager QualityManager;
 	public ThemeManager ThemeManager;
 	public Store Store;
@@ -214,8 +212,8 @@ public class MainScene
 		var options = scene.OptionsMenu = Child<OptionsMenu>(go, "OptionsMenu");
 		var animals = scene.AnimalSelectMenu = Child<AnimalSelectListMenu>(go, "AnimalSelectMenu");
 		var shop = scene.ShopMenu = Child<ShopMenu>(go, "ShopMenu");
-		var themes = scene.ThemesMenu = Child<UnlockThemesMenu>(go, "ThemesMenu");
-		var overlay = scene.Overlay = Child<Overlay>(go, "Overlay");
+		var themes = Child<UnlockThemesMenu>(go, "ThemesMenu");
+		var overlay = Child<Overlay>(go, "Overlay");
 		var fruit = Tex("fruit", 64, 64);
 
 		main.Game = scene.Game;

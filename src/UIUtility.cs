@@ -5,7 +5,7 @@ using UnityEngine;
 /// Layout and GUI-state helpers for immediate-mode GUI. Each scope changes GUI state in its
 /// constructor and restores it on Dispose; a default-constructed scope does nothing.
 /// </summary>
-public static partial class UIUtility
+public static class UIUtility
 {
     /// <summary>
     /// Sizes content into bounds with fn, then puts the content's itemAnchor point on the bounds'
