@@ -28,8 +28,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1280;
-		public static int height { get; private set; } = 720;
+		public static int width { get; } = 1280;
+		public static int height { get; } = 720;
 		public static float dpi { get; set; }
 	}
 
