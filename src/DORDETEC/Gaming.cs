@@ -472,15 +472,13 @@ namespace DORDETEC {
 			#region IGamingImpl
 			#region Login
 			/// <summary>
-			/// Writes loadState directly, without raising LoadStateChanged. OnLoaded then calls
-			/// ChangeLoadState, which sees no change for Loaded and so stays silent, while
-			/// ChangeLoadState is the only place the event is raised.
+			/// Every state change goes through ChangeLoadState, the only place LoadStateChanged is
+			/// raised; OnLoaded moves the state to Loaded or NotLoaded once the result is in.
 			/// </summary>
 			public void Login(bool isUserInitiated) {
-				Gaming.loadState = LoadStates.Loading;
+				ChangeLoadState(LoadStates.Loading);
 				GooglePlayGames.PlayGamesPlatform.Instance.Authenticate(
 					result => {
-						Gaming.loadState = result ? LoadStates.Loaded : LoadStates.NotLoaded;
 						if(result) {
 							var user = GooglePlayGames.PlayGamesPlatform.Instance.localUser;
 							// The callback builds the same state shape the fake backend produces.
@@ -572,16 +570,15 @@ namespace DORDETEC {
 			#endregion
 			#region Auth
 			public void Logout() {
-				// The state is reset before sign-out. The OnLoaded call with an error then moves
-				// the public state to NotLoaded.
-				Gaming.loadState = LoadStates.NotLoaded;
+				// The OnLoaded call with an error moves the public state to NotLoaded after sign-out.
 				GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
 				OnLoaded(GamingErrors.NotLoggedIn, null);
 			}
 			#endregion
 			#region Local player
 			public void UpdateLocalPlayer() {
-				javaInstance.Call("updateLocalPlayer");
+				var user = GooglePlayGames.PlayGamesPlatform.Instance.localUser;
+				OnLocalPlayerUpdated(Gaming.IsLoaded ? GamingErrors.None : GamingErrors.NotLoggedIn, new JsonObject { { "playerId", user.id }, { "displayName", user.userName } });
 			}
 			#endregion
 			#region Achievements
@@ -592,19 +589,31 @@ namespace DORDETEC {
 				GooglePlayGames.PlayGamesPlatform.Instance.ShowAchievementsUI();
 			}
 			public void UpdateAchievements() {
-				javaInstance.Call("updateAchievements");
+				OnAchievementsUpdated(Gaming.IsLoaded ? GamingErrors.None : GamingErrors.NotLoggedIn, CreateAchievementsJson());
 			}
 			public void UnlockAchievement(string platformId) {
 				// 100 is the progress percentage the plugin treats as fully unlocked.
-				GooglePlayGames.PlayGamesPlatform.Instance.ReportProgress(platformId, 100, success => {});
+				GooglePlayGames.PlayGamesPlatform.Instance.ReportProgress(platformId, 100, success => StoreProgress(platformId, success, int.MaxValue));
 			}
 			public void IncrementAchievement(string platformId, int amount) {
-				GooglePlayGames.PlayGamesPlatform.Instance.IncrementAchievement(platformId, amount, success => {});
+				GooglePlayGames.PlayGamesPlatform.Instance.IncrementAchievement(platformId, amount, success => StoreProgress(platformId, success, PlayerPrefs.GetInt(GetAchievementKey(platformId, "CurrentValue")) + amount));
 			}
 			public void SetAchievement(string platformId, int value) {
 				// Progress only moves forward: a value below the current steps leaves it
 				// unchanged.
-				GooglePlayGames.PlayGamesPlatform.Instance.SetStepsAtLeast(platformId, value, success => {});
+				GooglePlayGames.PlayGamesPlatform.Instance.SetStepsAtLeast(platformId, value, success => StoreProgress(platformId, success, Mathf.Max(value, PlayerPrefs.GetInt(GetAchievementKey(platformId, "CurrentValue")))));
+			}
+			/// <summary>
+			/// Keeps the progress the service accepted, clamped to 0 through TargetValue, where
+			/// CreateAchievementsJson reads it at the next login.
+			/// </summary>
+			private void StoreProgress(string platformId, bool success, int value) {
+				Achievement a;
+				if(!success || !Gaming.achievementsByPlatformId.TryGetValue(platformId, out a)) {
+					return;
+				}
+				PlayerPrefs.SetInt(GetAchievementKey(platformId, "CurrentValue"), Mathf.Clamp(value, 0, a.TargetValue));
+				PlayerPrefs.Save();
 			}
 			#endregion
 			#region Leaderboards
@@ -618,10 +627,16 @@ namespace DORDETEC {
 				GooglePlayGames.PlayGamesPlatform.Instance.ShowLeaderboardUI(platformId);
 			}
 			public void UpdateLeaderboards() {
-				javaInstance.Call("updateLeaderboards");
+				OnLeaderboardsUpdated(Gaming.IsLoaded ? GamingErrors.None : GamingErrors.NotLoggedIn, CreateLeaderboardsJson());
 			}
 			public void PostScore(string platformId, long scoreValue, string scoreTag) {
-				GooglePlayGames.PlayGamesPlatform.Instance.ReportScore(scoreValue, platformId, success => {});
+				GooglePlayGames.PlayGamesPlatform.Instance.ReportScore(scoreValue, platformId, success => {
+					if(success) {
+						PlayerPrefs.SetInt(GetLeaderboardKey(platformId, "Score"), (int)scoreValue);
+						PlayerPrefs.SetString(GetLeaderboardKey(platformId, "ScoreTag"), scoreTag);
+						PlayerPrefs.Save();
+					}
+				});
 			}
 			#endregion
 			#endregion
