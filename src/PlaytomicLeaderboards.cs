@@ -21,7 +21,7 @@ public class PlaytomicLeaderboards : ContentMenu
             int start = index;
             int end = val.IndexOf(c, index);
             if (end == -1) end = val.Length;
-            index = end + 1;
+            index = end < val.Length ? end + 1 : end;
             return end > start ? val.Substring(start, end - start) : string.Empty;
         }
         public static ScoreMetadata Parse(string tag)

@@ -127,6 +127,7 @@ public class ServerLeaderboardTests
 	[InlineData("A:Pig|T:Winter", "Pig", "Winter")]
 	[InlineData("T:Paradise|X:1|A:Cow", "Cow", "Paradise")]
 	[InlineData("T:Winter|A:", "", "Winter")]
+	[InlineData("A:Pig|Winter", "Pig", null)]
 	[InlineData(null, null, null)]
 	public void ScoreTag_GivesTheAnimalAndTheme(string tag, string animal, string theme)
 	{
