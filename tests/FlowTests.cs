@@ -259,6 +259,7 @@ public class FlowTests
 	[InlineData("first ads", false)]
 	[InlineData("time", false)]
 	[InlineData("not loaded", false)]
+	[InlineData("loaded on the retry", true)]
 	[InlineData("after a view", false)]
 	public void AnInterstitialNeedsNoPurchaseEnoughAttemptsTimeAndALoadedAd(string failing, bool shows)
 	{
@@ -271,10 +272,11 @@ public class FlowTests
 		if (failing == "first ads") ads.AdAttempts--;
 		if (failing == "time") ads.LastAdTime = DateTime.Now.AddSeconds(5 - ads.SecondsBetweenAds);
 		if (failing == "after a view") { Assert.True(ads.TryShowAd()); ads.LastAdTime = DateTime.MinValue; }
-		InterstitialAd.Fill = failing != "not loaded";
+		InterstitialAd.Fill = failing != "not loaded" && failing != "loaded on the retry";
 		try
 		{
 			ads.Load();
+			if (failing == "loaded on the retry") { InterstitialAd.Fill = true; Scene.Run(ads.LoadRetryCooldown + 1f); }
 			int shown = InterstitialAd.ShownCount;
 			Assert.Equal(shows, ads.TryShowAd());
 			Assert.Equal(shown + (shows ? 1 : 0), InterstitialAd.ShownCount);
