@@ -22,9 +22,9 @@ public class AdvertManager : MonoBehaviour
 	private static bool interstitualReady;
 	public bool InterstitualReady { get { return interstitualReady; } }
     /// <summary>
-    /// Set in the constructor, so Instance refers to the last AdvertManager created.
+    /// Set in Awake, so Instance refers to the last live AdvertManager.
     /// </summary>
-    public AdvertManager()
+    protected void Awake()
     {
         Instance = this;
     }

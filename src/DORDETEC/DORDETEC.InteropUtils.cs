@@ -61,7 +61,7 @@ public static class InteropUtils
 	public static Ty FromJson<Ty>(string str)
 	{
 		if(typeof(Ty).IsEnum)
-			return (Ty)(object)Int32.Parse(str);
+			return ToEnum<Ty>(Int32.Parse(str));
 		else
 			return (Ty)SimpleJson.SimpleJson.DeserializeObject<Ty>(str);
 	}
