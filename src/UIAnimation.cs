@@ -133,7 +133,7 @@ public class ScaleAnimation : UIAnimation {
       if (this.Inverse) {
         scale = new Vector2(1f / scale.x, 1f / scale.y);
       }
-      if (Mathf.Abs(scale.x) < 0.0001f || Mathf.Abs(scale.y) < 0.0001f) {
+      if (Mathf.Abs(scale.x) < 0.0001f || Mathf.Abs(scale.y) < 0.0001f || float.IsInfinity(scale.x) || float.IsInfinity(scale.y)) {
         return;
       }
 
@@ -167,7 +167,7 @@ public class ScaleAroundPivotAnimation : UIAnimation {
       if (this.Inverse) {
         scale = new Vector2(1f / scale.x, 1f / scale.y);
       }
-      if (Mathf.Abs(scale.x) < 0.0001f || Mathf.Abs(scale.y) < 0.0001f) {
+      if (Mathf.Abs(scale.x) < 0.0001f || Mathf.Abs(scale.y) < 0.0001f || float.IsInfinity(scale.x) || float.IsInfinity(scale.y)) {
         return;
       }
       

@@ -57,6 +57,15 @@ public class AnimationTests
 		// Easing is skipped at the end, so the pan always finishes at its end offset.
 		Assert.Equal(alpha == 1f ? 5f : 105f, res.Rect.center.y, 3);
 	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void AnInverseScaleFromZeroLeavesTheRectAtItsStart(bool aroundPivot)
+	{
+		StackedAnimation anim = aroundPivot ? new ScaleAroundPivotAnimation { Inverse = true } : new ScaleAnimation { Inverse = true };
+		Assert.Equal(new Rect(10, 20, 30, 40), anim.Animate(new Rect(10, 20, 30, 40), 0f, 0f).Rect);
+	}
 }
 
 public class UiInputTests
