@@ -140,7 +140,7 @@ public class UnlockThemesMenu : ContentMenu {
         Rect finalRect = animationResults.Rect; // remove variable capture
 
         if (!animationResults.IsVisible || GUI.color.a < 0.1f)
-          return;
+          continue;
 
         // Locked themes stay at a fixed 45 degrees, the current theme faces front, and others spin
         // at 60 degrees a second, staggered by 30 per tile.
