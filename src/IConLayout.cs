@@ -23,7 +23,7 @@ public struct IconLayout
     int x = index % itemsPerRow;
     // Items fill row by row, left to right.
     int y = index / itemsPerRow;
-    x = Mathf.Clamp(x + rowOffset, 0, itemsPerRow);
+    x = Mathf.Clamp(x + rowOffset, 0, itemsPerRow - 1);
 
     var grid = new UIUtility.Group(Area).Grid(itemsPerRow, rowCount);
     Rect result = grid.Cell(x, y);
