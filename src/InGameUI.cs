@@ -174,8 +174,8 @@ public class InGameUI : ContentMenu
             // gives 2 ready icons, and icon index 2 is the one charging.
             int boostHalf = Mathf.Clamp(Mathf.FloorToInt(roo.Boost), 0, boostMax);
             // Fraction of the charging icon to fill. With boostSmoothed 2.6 and boostHalf 2 this
-            // is 0.6; the modulo keeps it below 1 while the smoothed value lags behind.
-            float boostDown = (boostSmoothed - boostHalf) % 1;
+            // is 0.6; while the smoothed value still lags below a new whole charge it is 0.
+            float boostDown = Mathf.Max(0, boostSmoothed - boostHalf) % 1;
             // A NaN TimeSinceBoost counts as one full half-second elapsed, so the slide animation
             // is treated as finished.
             float boostingT = float.IsNaN(roo.TimeSinceBoost) ? 1 : roo.TimeSinceBoost / 0.5f;
