@@ -140,7 +140,7 @@ public class OptionsMenu : ContentMenu
             if (this.DrawButton(this.UIResources.GetButtonRect(rect, 0, 5), 0.4f, QualityIcon, "quality", this.ButtonAnimation))
                 this.QualityManager.HighQuality = !this.QualityManager.HighQuality;
 
-            if (this.DrawButton(this.UIResources.GetButtonRect(rect, 1, 5), 0.15f, VibrationIcon, "vibration", this.ButtonAnimation))
+            if (this.DrawButton(this.UIResources.GetButtonRect(rect, 1, 5), 0.15f, VibrationIcon, "vibration", this.ButtonAnimation) && VibrationManager.Instance != null)
                 VibrationManager.Instance.IsMuted = !VibrationManager.Instance.IsMuted;
             if (this.DrawButton(this.UIResources.GetButtonRect(rect, 2, 5), 0.0f, MusicIcon, "music", this.ButtonAnimation))
                 this.MusicPlayer.ChangeMuted(!this.MusicPlayer.IsMuted);
