@@ -138,7 +138,7 @@ public class IslandRipples : MonoBehaviour
         // consecutive pairs are taken as spans below.
         while (penetrations.Count > 0 && penetrations[0].x < penetrations[penetrations.Count - 1].x)
         {
-            penetrations.Insert(penetrations.Count - 1, penetrations[0]);
+            penetrations.Add(penetrations[0]);
             penetrations.RemoveAt(0);
         }
 

@@ -142,6 +142,21 @@ public class IslandTests
 	}
 
 	[Fact]
+	public void RipplesRingAnIslandWhoseEndsDipUnderTheWater()
+	{
+		var builder = new GameObject("Builder").AddComponent<IslandBuilder>();
+		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.AddSurfaceVertex(0, -3);
+		builder.AddSurfaceVertex(2, -1);
+		builder.AddSurfaceVertex(4, -1);
+		builder.AddSurfaceVertex(6, -3);
+
+		Island island = builder.Finish(new Vector2(10f, 0f)).Island;
+
+		Assert.NotEmpty(island.GetComponentInChildren<IslandRipples>().GetComponent<MeshFilter>().sharedMesh.triangles);
+	}
+
+	[Fact]
 	public void TheMeshHasBlockGrassAndGrassEdgeParts()
 	{
 		var mesh = new Mesh();
