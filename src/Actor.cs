@@ -206,8 +206,8 @@ public class Actor : MonoBehaviour
 		}
 
 		position += deltaVelocity * hitAmount;
-		// Time spent is measured along x, so it is only correct while velocity.x is not zero.
-		timeLeft -= hitAmount / Mathf.Abs(velocity.x);
+		// hitAmount is the fraction of the step taken, so that fraction of the time is spent.
+		timeLeft -= hitAmount * timeLeft;
 
 		if (hitAmount <= float.Epsilon && !hitWater.HasValue && hitIsland == null)
 		{

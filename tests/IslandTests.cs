@@ -108,6 +108,23 @@ public class IslandTests
 	}
 
 	[Fact]
+	public void AirMovementSpendsTheTimeUpToTheWaterLine()
+	{
+		Vector2 position = new Vector2(30f, 6f);
+		float timeLeft = 0.5f;
+		Island hit;
+		Vector2 normal;
+		bool? water;
+
+		// Falling 20 a second, the water line 8 below is reached after 0.4 of the 0.5 seconds.
+		Actor.DoAir(scene.IslandCollection, ref position, new Vector2(8f, -20f), ref timeLeft, 0.5f, out hit, out normal, out water);
+
+		Assert.True(water);
+		Assert.Equal(0.1f, timeLeft, 2);
+		Assert.Equal(33.2f, position.x, 1);
+	}
+
+	[Fact]
 	public void CollectionFindsIslandsByRangeAndUnloadsThoseBehind()
 	{
 		Island island = Build();
