@@ -817,6 +817,7 @@ public class MainScene
 		skip.GapMax = 11;
 		skip.Margin = 1f;
 		skip.MaxSpawns = 3;
+		skip.SpawnPeriod = 2f;
 		skip.SpawnPrefab = scene.BubblePrefab;
 		skip.SpawnHeight = 1.5f;
 		var skipBuilder = RandomIslandBuilder(scene, skip.transform, decorations);

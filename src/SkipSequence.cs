@@ -26,9 +26,9 @@ public class SkipSequence : Sequence {
 			this.skipStart = res.Island.RightX + Margin;
 		} else {
 			float skipEnd = res.Island.LeftX - Margin;
-			// One pickup per whole unit of skipEnd, capped at MaxSpawns, evenly spaced off both
+			// One pickup per whole SpawnPeriod of the gap, capped at MaxSpawns, evenly spaced off both
 			// edges: 3 spawns sit at t .25, .5, .75.
-			int spawns = Mathf.Clamp(Mathf.FloorToInt(skipEnd), 0, MaxSpawns);
+			int spawns = Mathf.Clamp(Mathf.FloorToInt((skipEnd - this.skipStart) / SpawnPeriod), 0, MaxSpawns);
 
 			for (int i = 0; i < spawns; ++i) {
 				float t = (i + 1) / (float)(spawns + 1);

@@ -197,6 +197,20 @@ public class GameplayTests
 	}
 
 	[Fact]
+	public void ASkipGapLeftOfTheStartGetsItsBubbles()
+	{
+		scene = Scene.Start();
+		var skip = (SkipSequence)scene.Composer.SequenceTable.Sequences[2];
+		skip.Activate();
+
+		Island first = skip.Generate(0, new Vector2(-80f, 0f)).Island;
+		Island second = skip.Generate(0, new Vector2(first.RightX, 0f)).Island;
+
+		// The gap of 9 to 11 less a margin of 1 each side holds three periods of 2.
+		Assert.Equal(3, second.GetComponentsInChildren<BubblePickup>().Length);
+	}
+
+	[Fact]
 	public void ATrampledCageFreesAFollowerAndGivesFruit()
 	{
 		BeginRound();
