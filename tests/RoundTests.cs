@@ -159,6 +159,16 @@ public class RoundTests
 	}
 
 	[Fact]
+	public void TwoWakesEachDrawTheirOwnTrail()
+	{
+		scene = Scene.Start();
+
+		var wakes = new[] { UnityEngine.Object.Instantiate(scene.Water.WakePrefab), UnityEngine.Object.Instantiate(scene.Water.WakePrefab) };
+
+		Assert.All(wakes, wake => Assert.Same(wake.transform, wake.LineRenderer.transform.parent));
+	}
+
+	[Fact]
 	public void TheFirstRoundTeachesFruitJumpAndDashWithTheChefThenTheTutorialIsOff()
 	{
 		string prefs = Scene.NewPrefsFolder();
