@@ -70,16 +70,15 @@ public class BatchGenerator
 
             for (int i = 0; i < mesh.subMeshCount; ++i)
             {
-                // Uses renderer.materials, which gives instanced copies, so each renderer forms
-                // its own batch.
-                var batch = GetBatch(renderer.materials[i]);
+                // Uses renderer.sharedMaterials, so renderers that share a material share a batch.
+                var batch = GetBatch(renderer.sharedMaterials[i]);
                 var triangles = mesh.GetTriangles(i);
                 for (int j = 0; j < triangles.Length; ++j)
                 {
                     int ix = reverseIndices ? triangles.Length - j - 1 : j;
                     // Indices are offset by vertices appended so far, so this must run before this
-                    // mesh's vertices are added; the short cast wraps above 32767 vertices.
-                    batch.Indices.Add((short)(triangles[ix] + Vertices.Count));
+                    // mesh's vertices are added.
+                    batch.Indices.Add(triangles[ix] + Vertices.Count);
                 }
             }
 
@@ -112,7 +111,7 @@ public class BatchGenerator
                 int ix = mirror ? batch.Indices.Length - j - 1 : j;
                 // Offset uses the count before this model's vertices are added, as in the other
                 // overload.
-                target.Indices.Add((short)(batch.Indices[ix] + Vertices.Count));
+                target.Indices.Add(batch.Indices[ix] + Vertices.Count);
             }
         }
 

@@ -187,4 +187,25 @@ public class IslandTests
 		Assert.All(mesh.GetTriangles(1), i => Assert.Equal(1f, mesh.vertices[i].y));
 		Assert.Equal(scene.Biome.Materials, Build().GetComponent<MeshRenderer>().sharedMaterials);
 	}
+
+	[Fact]
+	public void BatchingMergesPartsOfOneMaterialIntoOneBatchWithIndicesPast32767()
+	{
+		var material = new Material(Shader.Find("Props"));
+		var model = new GameObject("Model");
+		for (int i = 0; i < 2; i++)
+		{
+			var part = new GameObject("Part");
+			part.transform.parent = model.transform;
+			part.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[20000], uv = new Vector2[20000], triangles = new[] { 0, 1, 19999 } };
+			part.AddComponent<MeshRenderer>().sharedMaterial = material;
+		}
+		var batches = new BatchGenerator();
+
+		batches.AppendModel(model.transform, null);
+
+		BatchGenerator.Batch batch = Assert.Single(batches.Batches);
+		Assert.Same(material, batch.Material);
+		Assert.Equal(new[] { 0, 1, 19999, 20000, 20001, 39999 }, batch.Indices);
+	}
 }
