@@ -110,18 +110,18 @@ public class StripRenderer {
 	}
 
 	/// <summary>
-	/// Any count left at -1 is derived from depth; the row count is never less than 2, because
-	/// GenerateGeometry divides by SubdivZ - 1.
+	/// Any count left at -1 is derived from depth; the row and column counts are never less than 2,
+	/// because GenerateGeometry divides by SubdivZ - 1 and by the column count - 1.
 	/// </summary>
 	public Strip AddStrip(Strip strip) {
 		if (strip.SubdivZ == -1)
 			strip.SubdivZ = Math.Max(SubdivisionsBetween(strip.DepthStart, strip.DepthEnd), 2);
 
 		if (strip.SubdivXStart == -1)
-			strip.SubdivXStart = Mathf.CeilToInt(SubdivXAtDepth(strip.DepthStart));
+			strip.SubdivXStart = Math.Max(Mathf.CeilToInt(SubdivXAtDepth(strip.DepthStart)), 2);
 
 		if (strip.SubdivXEnd == -1)
-			strip.SubdivXEnd = Mathf.CeilToInt(SubdivXAtDepth(strip.DepthEnd));
+			strip.SubdivXEnd = Math.Max(Mathf.CeilToInt(SubdivXAtDepth(strip.DepthEnd)), 2);
 
 		GenerateStirpGeometry(strip);
 		Strips.Add(strip);

@@ -169,6 +169,15 @@ public class RoundTests
 	}
 
 	[Fact]
+	public void AFarWaterStripIsBuiltOfAtLeastTwoColumns()
+	{
+		var far = new StripRenderer().AddStrip(new StripRenderer.Strip(130f, 200f) { ColorStart = Color.white, ColorEnd = Color.white });
+
+		Assert.All(far.Vertices, v => Assert.False(float.IsNaN(v.Position.x)));
+		Assert.NotEmpty(far.Indices);
+	}
+
+	[Fact]
 	public void TheFirstRoundTeachesFruitJumpAndDashWithTheChefThenTheTutorialIsOff()
 	{
 		string prefs = Scene.NewPrefsFolder();
