@@ -353,7 +353,7 @@ public class IslandBuilder : MonoBehaviour {
 			}
 
 			// Set the start of the next placement
-			current = placed.Position.x + placed.Prefab.Margin;
+			current = Mathf.Max(current, placed.Position.x + placed.Prefab.Margin);
 
 			// No more placements are possible, break the loop
 			if (current > x0) break;
