@@ -111,6 +111,7 @@ public class WaterVisual : MonoBehaviour {
 			stripRenderer.GenerateStirpGeometry(Midground);
 			stripRenderer.GenerateStirpGeometry(Foreground);
 			stripRenderer.GenerateStirpGeometry(Front);
+			stripRenderer.GenerateStirpGeometry(Stripe);
 		}
 
 		water_needUpdate = true;
