@@ -67,6 +67,14 @@ public class IslandRipples : MonoBehaviour
         island = null;
     }
 
+    public void OnDestroy()
+    {
+        if (filter != null)
+        {
+            Destroy(filter.sharedMesh);
+        }
+    }
+
     private void Island_Changed(Island island, Island.ChangedFlags flags)
     {
         if (flags.HasFlag(Island.ChangedFlags.Shape))
@@ -179,7 +187,7 @@ public class IslandRipples : MonoBehaviour
                     Vector3 on = new Vector3(next.x, 0, next.y);
                     Vector3 pn = new Vector3(next.x < 0 ? max.x : min.x, 0, next.y < 0 ? -0.5f : 0.5f);
 
-                    float distance = Vector2.Distance(pp + op * 0.25f, pn + on * 0.25f);
+                    float distance = Vector3.Distance(pp + op * 0.25f, pn + on * 0.25f);
 
                     // There is one segment per 2 units of distance, with at least one; e.g. a
                     // distance of 5 gives 3 segments.
