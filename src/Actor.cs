@@ -154,12 +154,12 @@ public class Actor : MonoBehaviour
 				return;
 			}
 
-			// ProgressX reports how far the runner actually moved; dividing by velocity.x turns
-			// that back into time, so velocity.x must not be zero.
+			// ProgressX returns the part of the step it could not take (past a segment end); dividing
+			// by velocity.x turns that back into time, so velocity.x must not be zero.
 			float progressTime = runner.ProgressX(velocity.x * timeLeft) / velocity.x;
 
-			// Stopped short of the full step, for example at a segment end, so only that time is
-			// spent and the loop runs again.
+			// Some of the step was taken, so only the time of the part not taken is left (none after
+			// a full step), and the loop runs again while any is.
 			if (progressTime < timeLeft)
 			{
 				timeLeft = progressTime;
