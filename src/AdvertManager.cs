@@ -19,8 +19,8 @@ public class AdvertManager : MonoBehaviour
 
     public string RewardAdType = "rewardedVideo";
 
-	private static bool interstitualReady;
-	public bool InterstitualReady { get { return interstitualReady; } }
+	private static bool rewardAdReady;
+	public bool RewardAdReady { get { return rewardAdReady; } }
     /// <summary>
     /// Set in Awake, so Instance refers to the last live AdvertManager.
     /// </summary>
@@ -55,7 +55,7 @@ public class AdvertManager : MonoBehaviour
 				yield return new WaitForSeconds( 0.5f );
 			}
 
-			NotifyInterstitualReady( true );
+			NotifyRewardAdReady( true );
 		}
 	}
 
@@ -65,7 +65,7 @@ public class AdvertManager : MonoBehaviour
 		{
 			// Cleared before showing; the ready flag comes back only when the reload coroutine
 			// sees an ad ready.
-			NotifyInterstitualReady( false );
+			NotifyRewardAdReady( false );
 
 			// Reports true only when the video played to the end, not when skipped or failed.
 			var options = new ShowOptions { resultCallback = result => onResult( result == ShowResult.Finished ) };
@@ -78,11 +78,11 @@ public class AdvertManager : MonoBehaviour
 
 	public bool GetIsReady()
 	{
-		return interstitualReady;
+		return rewardAdReady;
 	}
 
-	public static void NotifyInterstitualReady( bool ready ) 
+	public static void NotifyRewardAdReady( bool ready ) 
 	{
-		interstitualReady = ready;
+		rewardAdReady = ready;
 	}
 }

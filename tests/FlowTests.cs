@@ -153,7 +153,7 @@ public class FlowTests
 		try
 		{
 			Play();
-			if (!adReady) AdvertManager.NotifyInterstitualReady(false);
+			if (!adReady) AdvertManager.NotifyRewardAdReady(false);
 			RunToEndScreen(jumpUpTo);
 			Assert.Equal(jumpUpTo > 0, scene.Game.Score > 50);
 			Assert.False(scene.EndGameUI.WaitingOnAdWatch);
