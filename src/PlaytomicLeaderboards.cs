@@ -33,9 +33,9 @@ public class PlaytomicLeaderboards : ContentMenu
             // For example, "A:cat|T:ice" gives Animal "cat" and Theme "ice".
             for (int i = 0; i < tag.Length;)
             {
-                string kplusprefix = ReadTo(tag, ':', ref i);
+                string key = ReadTo(tag, ':', ref i);
                 string val = ReadTo(tag, '|', ref i);
-                switch (kplusprefix)
+                switch (key)
                 {
                     case "A":
                         metadata.Animal = val;
