@@ -105,7 +105,7 @@ namespace DORDETEC
         static Sharing()
         {
             // Loads the config from a Resources path, so the Sharing asset must live under
-            // Resources/DORDETEC.
+            // Resources/SJ.
             config = Resources.Load<SharingConfig>("SJ/Sharing");
             impl = CreateImplementation();
 
