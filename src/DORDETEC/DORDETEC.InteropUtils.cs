@@ -63,7 +63,7 @@ public static class InteropUtils
 		if(typeof(Ty).IsEnum)
 			return ToEnum<Ty>(Int32.Parse(str));
 		else
-			return (Ty)SimpleJson.SimpleJson.DeserializeObject<Ty>(str);
+			return SimpleJson.SimpleJson.DeserializeObject<Ty>(str);
 	}
 	
 	/// <summary>
