@@ -29,9 +29,9 @@ public class InterstitialManager : MonoBehaviour {
 
 	protected void Awake()
 	{
-		string code = PlayerPrefs.GetString(LastAdTimeKey, string.Empty);
+		string savedTime = PlayerPrefs.GetString(LastAdTimeKey, string.Empty);
 		// A missing or unparsable saved time means no ad has been shown, so the time gate passes.
-		if (!System.DateTime.TryParse(code, out LastAdTime)) { LastAdTime = System.DateTime.MinValue; }
+		if (!System.DateTime.TryParse(savedTime, out LastAdTime)) { LastAdTime = System.DateTime.MinValue; }
 
 		AdAttempts = PlayerPrefs.GetInt(AdAttemptsKey, 0);
 		// Starts halfway, so the first ad of a session needs only half the usual attempts.
