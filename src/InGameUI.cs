@@ -23,7 +23,7 @@ public class InGameUI : ContentMenu
     public UIStyle ScoreFont;
     public UIStyle FruitFont;
     public TapToBreakMenu TapToBreakUI;
-    public EndGameUI_New EndGameUI;
+    public EndGameUI EndGameUI;
     public Menu PausedUI;
     public FruitZoomer FruitZoomer;
     public WaterVisual Water;

@@ -24,7 +24,7 @@ public class MainScene
 	public MainMenu MainMenu;
 	public InGameUI InGameUI;
 	public TapToBreakMenu TapToBreakMenu;
-	public EndGameUI_New EndGameUI;
+	public EndGameUI EndGameUI;
 	public OptionsMenu OptionsMenu;
 	public AnimalSelectListMenu AnimalSelectMenu;
 	public ShopMenu ShopMenu;
@@ -208,7 +208,7 @@ public class MainScene
 		var main = scene.MainMenu = Child<MainMenu>(go, "MainMenu");
 		var game = scene.InGameUI = Child<InGameUI>(go, "InGameUI");
 		var tap = scene.TapToBreakMenu = Child<TapToBreakMenu>(go, "TapToBreakMenu");
-		var end = scene.EndGameUI = Child<EndGameUI_New>(go, "EndGameUI");
+		var end = scene.EndGameUI = Child<EndGameUI>(go, "EndGameUI");
 		var options = scene.OptionsMenu = Child<OptionsMenu>(go, "OptionsMenu");
 		var animals = scene.AnimalSelectMenu = Child<AnimalSelectListMenu>(go, "AnimalSelectMenu");
 		var shop = scene.ShopMenu = Child<ShopMenu>(go, "ShopMenu");

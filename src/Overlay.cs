@@ -29,7 +29,7 @@ public class Overlay : Menu
     float inGameLerp, btnRotation, buttonVisLerp;
     public void Update()
     {
-        var eg = Manager.CurrentMenu as EndGameUI_New;
+        var eg = Manager.CurrentMenu as EndGameUI;
         // On the end-game screen, the counter stays in in-game mode while an ad is pending or
         // until 0.2s after content starts appearing.
         bool inGame = eg != null ? (eg.WaitingOnAdWatch || eg.AnimationTime < eg.ContentInDelay + 0.2f): InGameMenu.IsActiveOrDialog;
@@ -64,7 +64,7 @@ public class Overlay : Menu
                         if (inGameLerp < 1)
                         {
                             int fr = UnlocksManager.FruitCurrency;
-                            var emc = Manager.CurrentMenu as EndGameUI_New;
+                            var emc = Manager.CurrentMenu as EndGameUI;
                             if (emc != null)
                                 fr -= Mathf.RoundToInt(Easing.PowerOut(emc.GameFruit, 0, 2, emc.FruitCountLerp));
 
@@ -102,7 +102,7 @@ public class Overlay : Menu
                     }
                     if ((Manager.CurrentMenu as PausedMenu) != null
                         || (Manager.CurrentMenu as InGameUI) != null
-                        || (Manager.CurrentMenu as EndGameUI_New) != null)
+                        || (Manager.CurrentMenu as EndGameUI) != null)
                         using (var gui = new UIUtility.GUIAlpha(this.inGameLerp))
                             using (var nbg = hg.Offset(0, Mathf.SmoothStep(20, 0, inGameLerp)))
                     {

@@ -4,7 +4,7 @@ using UnityEngine;
 
 using DORDETEC;
 
-public class EndGameUI_New : ContentMenu
+public class EndGameUI : ContentMenu
 {
   public const float MinimumDelay = 0.8f;
   public const float ChefAwakeDelay = 2.5f;
