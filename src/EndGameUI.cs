@@ -57,7 +57,7 @@ public class EndGameUI : ContentMenu
   GUIContent YesContent = new GUIContent("Yes");
   GUIContent NoContent = new GUIContent("No");
 
-  public InterstitialManager Interstituals { get { return Game.InGameUI.Interstitials; } }
+  public InterstitialManager Interstitials { get { return Game.InGameUI.Interstitials; } }
 
   public float Delay { get { return ContentInDelay; } }
   public float FruitCountLerp { get { return GetInActivationLerp(0.6f, 0.2f + Delay); } }
@@ -249,7 +249,7 @@ public class EndGameUI : ContentMenu
 
               using (var descriptionArea = adArea.HeightSlice(0.2f))
               {
-                WatchAdTextStyle.Draw(descriptionArea, Interstituals.CanShowAds ? "You can watch an ad to revive!" : "Revive for free!");
+                WatchAdTextStyle.Draw(descriptionArea, Interstitials.CanShowAds ? "You can watch an ad to revive!" : "Revive for free!");
               }
 
               using (var viewArea = adArea.Clone())
@@ -270,11 +270,11 @@ public class EndGameUI : ContentMenu
 
                     if (UIControl.IsClicked(yesArea))
                     {
-                      if (Interstituals.CanShowAds)
+                      if (Interstitials.CanShowAds)
                       {
                         AdvertManager.Instance.ShowRewardedAd((bool result) =>
                         {
-                          Interstituals.NotifyAdViewed();
+                          Interstitials.NotifyAdViewed();
                           Revive();
                         });
                       }
@@ -633,7 +633,7 @@ public class EndGameUI : ContentMenu
 
   void ShowVideoAd(bool result)
   {
-    Interstituals.NotifyAdViewed();
+    Interstitials.NotifyAdViewed();
     Revive();
   }
 }
