@@ -455,8 +455,8 @@ public class EndGameUI : ContentMenu
 
   void GetGameMetadata(out string theme, out string animal)
   {
-    ThemeManager ttManager = FindObjectOfType<ThemeManager>();
-    theme = ttManager != null ? ttManager.CurrentTheme.Name : "Paradise";
+    ThemeManager themeManager = FindObjectOfType<ThemeManager>();
+    theme = themeManager != null ? themeManager.CurrentTheme.Name : "Paradise";
     animal = Game.Hero.name;
   }
 
