@@ -338,8 +338,7 @@ public class EndGameUI : ContentMenu
 
               if (trophyLerp > 0f)
               {
-                float snd = trophyLerp;
-                float scale = 1f / Easing.PowerIn(0.2f, 1f, 7, (0.3f + snd * 0.7f));
+                float scale = 1f / Easing.PowerIn(0.2f, 1f, 7, (0.3f + trophyLerp * 0.7f));
 
                 using (new UIUtility.GUIAlpha(Easing.PowerOut(0, 1, 3, trophyLerp)))
                 using (new UIUtility.GUIScale(trophyArea.center + new Vector2(trophyArea.width * 0.3f, 0), scale))
