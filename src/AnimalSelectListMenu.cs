@@ -458,16 +458,16 @@ public class AnimalSelectListMenu : ContentMenu
 
                                     // Adds a 5px gap between the stars and the button.
                                     col.HeightSlice(5, false);
-                                    using (var fooRow = col.HeightSlice(32, false))
+                                    using (var buttonRow = col.HeightSlice(32, false))
                                     {
                                         bool click = false;
                                         if (this.UnlocksManager.HasUnlimitedFruit)
                                         {
-                                            click |= FramedButton(fooRow, null, "UPGRADE", !isMaxLevel);
+                                            click |= FramedButton(buttonRow, null, "UPGRADE", !isMaxLevel);
                                         }
                                         else
                                         {
-                                            click |= UpgradeButton(fooRow, cost, upgLerp);
+                                            click |= UpgradeButton(buttonRow, cost, upgLerp);
                                         }
                                         click |= IsActive && UIControl.IsClicked(col);
 
