@@ -608,7 +608,7 @@ public class AnimalSelectListMenu : ContentMenu
 
             // A cost of 0 means the upgrade is already owned. The button is then drawn disabled,
             // showing "PURCHASED" with no icon.
-            clicked |= FramedButton(fullRect.Clone(), cost > 0 ? FruitIcon : null, line, cost > 0 && true);
+            clicked |= FramedButton(fullRect.Clone(), cost > 0 ? FruitIcon : null, line, cost > 0);
 
             return clicked;
         }
