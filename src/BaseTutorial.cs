@@ -102,7 +102,7 @@ public abstract class BaseTutorial : MonoBehaviour
 		{
 			using (UIUtility.Group bodyGroup = new UIUtility.Group(UnityHelper.ToRect(pos - chef.BodyPivot * scale, UnityHelper.Size(chef.BodyTexture)*scale)))
 			{
-				GUI.DrawTexture((Rect)bodyGroup, chef.BodyTexture);
+				GUI.DrawTexture(bodyGroup, chef.BodyTexture);
 			}
 		}
 
@@ -111,7 +111,7 @@ public abstract class BaseTutorial : MonoBehaviour
 		{
 			using(UIUtility.Group propGroup = new UIUtility.Group(UnityHelper.ToRect(pos - chef.PropPivot*scale, UnityHelper.Size(chef.PropTexture)*scale)))
 			{
-				GUI.DrawTexture((Rect)propGroup, chef.PropTexture);
+				GUI.DrawTexture(propGroup, chef.PropTexture);
 			}
 		}
 
@@ -122,7 +122,7 @@ public abstract class BaseTutorial : MonoBehaviour
 			using(new UIUtility.GUIScale(pos, chef.HeadScale))
 			using (new UIUtility.GUIRotate(pos, headAng))
 			{
-				GUI.DrawTexture((Rect)headGroup, chef.HeadTexture);
+				GUI.DrawTexture(headGroup, chef.HeadTexture);
 			}
 		}
 
@@ -165,7 +165,7 @@ public abstract class BaseTutorial : MonoBehaviour
 						float textHeight = QuoteStyle.CalcHeight(chef.Text, textGroup.width);
 						using (UIUtility.Group anchoredGroup = textGroup.Anchor(new Vector2(textGroup.width, textHeight)))
 						{
-							QuoteStyle.Draw((Rect)anchoredGroup, chef.Text);
+							QuoteStyle.Draw(anchoredGroup, chef.Text);
 						}
 					}
 				}
