@@ -142,14 +142,14 @@ public abstract class BaseTutorial : MonoBehaviour
 					using (new UIUtility.GUIScale(pos, quoteAnim))
 					using (new UIUtility.GUIRotate(pos, quoteAng))
 					{
-						Matrix4x4 data = GUI.matrix;
+						Matrix4x4 savedMatrix = GUI.matrix;
 						// Mirrors the bubble art to match negative quoteScale and shrinks it by
 						// 1.7 about its centre; drawing at 1.7 times cancels the shrink.
 						GUI.matrix *= Matrix4x4.TRS(quoteGroup.center, Quaternion.identity, Vector3.one) * Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(Mathf.Sign(quoteScale.x), Mathf.Sign(quoteScale.y), 1) / 1.7f)
 							* Matrix4x4.TRS(-quoteGroup.center, Quaternion.identity, Vector3.one);
 						chef.QuoteStyle.Draw(RectEx.ScaleAroundAnchor(quoteGroup.Bounds, 1.7f));
 						// Restores the matrix so the text below is not mirrored.
-						GUI.matrix = data;
+						GUI.matrix = savedMatrix;
 					}
 				}
 				using (new UIUtility.GUIScale(pos, quoteAnim))
