@@ -144,14 +144,14 @@ public class EndGameUI : ContentMenu
   public override void DrawMenu()
   {
     base.DrawMenu();
-    Rect inner, outer;
-    GetWindowRect(out inner, out outer);
+    Rect btnArea, windowRect;
+    GetWindowRect(out btnArea, out windowRect);
 
     int reportedScore = Mathf.FloorToInt(Easing.PowerOut(0, GameScore, 2f, Mathf.Clamp01(IsActive ? ((AnimationTime - ContentInDelay)/0.9f) : 1)));
 
-    using (var buttonAreaCache = new UIUtility.Group(inner))
+    using (var buttonAreaCache = new UIUtility.Group(btnArea))
     {
-      if (DrawButton(UIResources.GetButtonRect(inner, 0, 4), 0.15f, ReplayIcon, "play again", ButtonAnimation))
+      if (DrawButton(UIResources.GetButtonRect(btnArea, 0, 4), 0.15f, ReplayIcon, "play again", ButtonAnimation))
       {
         using (Manager.Hold())
         {
@@ -160,12 +160,12 @@ public class EndGameUI : ContentMenu
         }
       }
 
-      if (DrawButton(UIResources.GetButtonRect(inner, 1, 4), 0f, TrophiesIcon, "trophies", ButtonAnimation, 0, DORDETEC.Gaming.IsLoaded))
+      if (DrawButton(UIResources.GetButtonRect(btnArea, 1, 4), 0f, TrophiesIcon, "trophies", ButtonAnimation, 0, DORDETEC.Gaming.IsLoaded))
       {
         Gaming.ShowAchievementsUi();
       }
 
-      if (DrawButton(UIResources.GetButtonRect(inner, 2, 4), 0f, ScoresIcon, "scores", ButtonAnimation, 0, DORDETEC.Gaming.IsLoaded))
+      if (DrawButton(UIResources.GetButtonRect(btnArea, 2, 4), 0f, ScoresIcon, "scores", ButtonAnimation, 0, DORDETEC.Gaming.IsLoaded))
       {
         Leaderboard leaderboard = Gaming.GetLeaderboard(SocialConfig.GetNames().Leaderboard);
 
@@ -178,8 +178,8 @@ public class EndGameUI : ContentMenu
 
       if(!DORDETEC.Gaming.IsLoaded)
       {
-        Rect ar = UIResources.GetButtonRect(inner, 1, 4);
-        Rect or = UIResources.GetButtonRect(inner, 2, 4);
+        Rect ar = UIResources.GetButtonRect(btnArea, 1, 4);
+        Rect or = UIResources.GetButtonRect(btnArea, 2, 4);
 
         Rect loginArea = Rect.MinMaxRect(ar.xMin, ar.yMin, or.xMax, or.yMax);
 
@@ -190,7 +190,7 @@ public class EndGameUI : ContentMenu
         MainMenu.DrawLoginOverlay(loginArea, alpha);
       }
 
-      Rect upgradeButtonArea = UIResources.GetButtonRect(inner, 3, 4);
+      Rect upgradeButtonArea = UIResources.GetButtonRect(btnArea, 3, 4);
       AnimalSelectListMenu upgradeMenu = MainMenu.AnimalSelectList;
       if (DrawButton(upgradeButtonArea, 0.15f, UpgradesIcon, "upgrades", ButtonAnimation))
       {
@@ -227,7 +227,7 @@ public class EndGameUI : ContentMenu
 
     if (WaitingOnAdWatch)
     {
-      using (var scoreArea = new UIUtility.Group(outer))
+      using (var scoreArea = new UIUtility.Group(windowRect))
       using (var scoreRotation = new UIUtility.GUIRotate(scoreArea.Bounds.Lerp(0.4f, 0.5f), 4 * Mathf.Sin(TimeSinceStateChange * 50) * Mathf.Pow(0.001f, Mathf.Abs(TimeSinceStateChange - ContentInDelay - 0.9f))))
         foreach (var vis in WithAnimation(scoreArea, ContentAnimation))
         {
@@ -324,7 +324,7 @@ public class EndGameUI : ContentMenu
     {
       float showTrophiesPulse = GetInActivationLerp(0.3f, gameScoreEnd);
 
-      using (var scoreArea = new UIUtility.Group(outer))
+      using (var scoreArea = new UIUtility.Group(windowRect))
       using (var scoreRotation = new UIUtility.GUIRotate(scoreArea.Bounds.Lerp(0.4f, 0.5f), (1 - showTrophiesPulse) * 4 * Mathf.Sin(showTrophiesPulse * 3.14f * 6)))
         foreach (var vis in WithAnimation(scoreArea, ContentAnimation))
         {
