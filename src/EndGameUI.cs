@@ -178,10 +178,10 @@ public class EndGameUI : ContentMenu
 
       if(!DORDETEC.Gaming.IsLoaded)
       {
-        Rect ar = UIResources.GetButtonRect(btnArea, 1, 4);
-        Rect or = UIResources.GetButtonRect(btnArea, 2, 4);
+        Rect trophiesRect = UIResources.GetButtonRect(btnArea, 1, 4);
+        Rect scoresRect = UIResources.GetButtonRect(btnArea, 2, 4);
 
-        Rect loginArea = Rect.MinMaxRect(ar.xMin, ar.yMin, or.xMax, or.yMax);
+        Rect loginArea = Rect.MinMaxRect(trophiesRect.xMin, trophiesRect.yMin, scoresRect.xMax, scoresRect.yMax);
 
         if(!IsActive)
           loginArea = loginArea.OffsetN(0, Easing.PowerOut(1.2f, 0f, 2f, GetActivationLerp(0.3f, 0f)));
