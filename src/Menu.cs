@@ -74,7 +74,7 @@ public class Menu : MonoBehaviour
     }
 
     public Rect GetAnchoredBounds(Vector2 anchor, UIControl control) { return GetAnchoredBounds(anchor, control.GetDesiredSize()); }
-    public Rect GetAnchoredBounds(Vector2 anchor, Vector2 coontrolAnchor, UIControl control) { return GetAnchoredBounds(anchor, coontrolAnchor, control.GetDesiredSize()); }
+    public Rect GetAnchoredBounds(Vector2 anchor, Vector2 controlAnchor, UIControl control) { return GetAnchoredBounds(anchor, controlAnchor, control.GetDesiredSize()); }
     public Rect GetAnchoredBounds(Vector2 anchor, Vector2 size) { return GetAnchoredBounds(anchor, anchor, size); }
     public Rect GetAnchoredBounds(Vector2 anchor, Vector2 controlAnchor, Vector2 size) { return GetAnchoredBounds(anchor, controlAnchor, size, UIScale.UniformOrNone); }
     public Rect GetAnchoredBounds(Vector2 anchor, Vector2 controlAnchor, Vector2 size, UIScale.Function fn)
