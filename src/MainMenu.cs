@@ -26,8 +26,8 @@ public class MainMenu : ContentMenu
 
     public AnimalSelectListMenu AnimalSelectList;
 
-    private ScaleAroundPivotAnimation scaleAnimaition;
-    private ScaleAroundPivotAnimation invScaleAnimaition;
+    private ScaleAroundPivotAnimation scaleAnimation;
+    private ScaleAroundPivotAnimation invScaleAnimation;
     private StackedAnimation inAnim, outAnim;
 
     public StackedAnimation StartupAnim;
@@ -39,8 +39,8 @@ public class MainMenu : ContentMenu
     {
         set
         {
-            if (scaleAnimaition != null)
-                scaleAnimaition.Pivot = invScaleAnimaition.Pivot = value;
+            if (scaleAnimation != null)
+                scaleAnimation.Pivot = invScaleAnimation.Pivot = value;
         }
     }
 
@@ -49,22 +49,22 @@ public class MainMenu : ContentMenu
     {
         base.Awake();
 
-        scaleAnimaition = new ScaleAroundPivotAnimation()
+        scaleAnimation = new ScaleAroundPivotAnimation()
         {
             StartScale = new Vector2(2, 2),
             EndScale = new Vector2(1, 1),
             EasingFunction = value => Easing.PowerOut(0, 1, 2, value),
         };
-        invScaleAnimaition = new ScaleAroundPivotAnimation()
+        invScaleAnimation = new ScaleAroundPivotAnimation()
         {
             StartScale = new Vector2(1, 1),
             EndScale = new Vector2(ActivateDuration, ActivateDuration),
             Inverse = true,
         };
         // Scale and fade are combined; the fade-in takes ActivateDuration.
-        inAnim = scaleAnimaition + new AlphaAnimation(0, 1);
+        inAnim = scaleAnimation + new AlphaAnimation(0, 1);
         inAnim.SetChildDurations(ActivateDuration, 0);
-        outAnim = invScaleAnimaition + new AlphaAnimation(1, 0);
+        outAnim = invScaleAnimation + new AlphaAnimation(1, 0);
         outAnim.SetChildDurations(0.2f, 0);
 
         StartupAnim = new ScaleAroundPivotAnimation()
