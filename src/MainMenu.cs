@@ -127,7 +127,6 @@ public class MainMenu : ContentMenu
                         float t0 = 1 - TimeSinceStateChange;
                         float t1 = TimeSinceStateChange;
                         // ease single swing, gain until smth hits the screen limits
-                        float t = Easing.PowerOut(0, 1, 8, 1 - t0);
                         titleRect = RectEx.ScaleAroundAnchor(titleRect,
                             new Vector2(Easing.PowerOut(0, 1, 8, 1 - t0) * (1 - t0 * t0 * Mathf.Sin(t1 * 3.14f * 5)),
                             (1 - t0 * t0 * Mathf.Cos(t1 * 3.14f * 5.5f))), new Vector2(0.5f, 0.5f));
@@ -139,7 +138,6 @@ public class MainMenu : ContentMenu
                         // Between 1 s and 2.3 s the title moves from the vertical centre of the
                         // screen up to its anchored spot.
                         float t2 = Mathf.Clamp01((TimeSinceStateChange - 1.0f) / 1.3f);
-                        float t3 = t2;
                         Rect titleRect2 = titleRect;
                         titleRect2.y = ScreenExt.Bounds.center.y - titleRect2.height / 2;
                         titleRect = RectEx.Lerp(titleRect2, titleRect,
