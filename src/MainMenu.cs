@@ -261,8 +261,8 @@ public class MainMenu : ContentMenu
             {
                 // The Jump axis also starts a game, but only while the menu is active, so a held
                 // key cannot fire during transitions.
-                bool keyChecker = IsActive && (Input.GetAxisRaw("Jump") > 0.1f || Input.GetAxisRaw("Jump") > 0.1f);
-                if (DrawButton(playButtonGroup, 0, PlayButton, "play",  btnAnimation, 0, true) || keyChecker)
+                bool jumpPressed = IsActive && Input.GetAxisRaw("Jump") > 0.1f;
+                if (DrawButton(playButtonGroup, 0, PlayButton, "play",  btnAnimation, 0, true) || jumpPressed)
                 {
                     StartGame();
                 }
