@@ -58,7 +58,7 @@ public class MainMenu : ContentMenu
         invScaleAnimation = new ScaleAroundPivotAnimation()
         {
             StartScale = new Vector2(1, 1),
-            EndScale = new Vector2(ActivateDuration, ActivateDuration),
+            EndScale = new Vector2(0.3f, 0.3f),
             Inverse = true,
         };
         // Scale and fade are combined; the fade-in takes ActivateDuration.
@@ -143,10 +143,10 @@ public class MainMenu : ContentMenu
                         titleRect = RectEx.Lerp(titleRect2, titleRect,
                             Easing.PowerInOut(0, 1, 3, Mathf.Clamp01(t2)));
 
-                        // Zoom starts at TitleDelay (1.5x) around the screen centre and eases to
+                        // Zoom starts at 1.5x around the screen centre and eases to
                         // 1x from 0.7 s to 2.2 s.
                         titleRect = RectEx.ScaleAroundPivot(titleRect, Vector2.one *
-                            Easing.PowerInOut(TitleDelay, 1, 3, Mathf.Clamp01((TimeSinceStateChange - 0.7f) / TitleDelay)),
+                            Easing.PowerInOut(1.5f, 1, 3, Mathf.Clamp01((TimeSinceStateChange - 0.7f) / 1.5f)),
                             RectEx.Lerp(ScreenExt.Bounds, 0.5f, 0.5f));
                     }
                 }
