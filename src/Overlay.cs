@@ -130,7 +130,7 @@ public class Overlay : Menu
             Rect pb = new Rect(5, 5, 64, 64);
             // Eases from 0 (home icon) to 1 (pause icon) as play begins. The two icons cross-fade
             // while rotating 90 degrees.
-            float hdartall = Easing.PowerInOut(0, 1, 3, inGameLerp);
+            float pauseIconLerp = Easing.PowerInOut(0, 1, 3, inGameLerp);
             if (UIResources.DrawButton(pb))
             {
                 // The order of these checks matters. Tap-to-break and pause are checked before the
@@ -144,9 +144,9 @@ public class Overlay : Menu
                 else
                     Manager.PopToMenu(MainMenu);
             }
-            if (hdartall < 1) using (new UIUtility.GUIRotate(pb.center, hdartall * 90)) using (new UIUtility.GUIAlpha(1-hdartall))
+            if (pauseIconLerp < 1) using (new UIUtility.GUIRotate(pb.center, pauseIconLerp * 90)) using (new UIUtility.GUIAlpha(1-pauseIconLerp))
                     GUI.DrawTexture(pb, HomeIcon);
-            if (hdartall > 0) using (new UIUtility.GUIRotate(pb.center, (hdartall-1) * 90)) using (new UIUtility.GUIAlpha(hdartall))
+            if (pauseIconLerp > 0) using (new UIUtility.GUIRotate(pb.center, (pauseIconLerp-1) * 90)) using (new UIUtility.GUIAlpha(pauseIconLerp))
                     GUI.DrawTexture(pb, PauseIcon);
         }
 
