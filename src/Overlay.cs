@@ -106,13 +106,13 @@ public class Overlay : Menu
                         using (var gui = new UIUtility.GUIAlpha(this.inGameLerp))
                             using (var nbg = hg.Offset(0, Mathf.SmoothStep(20, 0, inGameLerp)))
                     {
-                        int cfrt = InGameMenu.Game.GameFruit;
+                        int gameFruit = InGameMenu.Game.GameFruit;
                         // Fruit still flying to the counter is not counted yet. The total is
                         // floored at zero.
                         for (int i = 0; i < InGameMenu.FruitZoomer.Fruits.Count; i++)
-                            if (InGameMenu.FruitZoomer.Fruits[i].IsAnimating) cfrt--;
-                        if (cfrt < 0) cfrt = 0;
-                        fruitCurrencyContent.text = cfrt.ToString();
+                            if (InGameMenu.FruitZoomer.Fruits[i].IsAnimating) gameFruit--;
+                        if (gameFruit < 0) gameFruit = 0;
+                        fruitCurrencyContent.text = gameFruit.ToString();
                         Vector2 size = FruitCurrencyStyle.CalcSize(fruitCurrencyContent);
                         using (var cfg = nbg.WidthSlice(size.x + 5, true))
                         {
