@@ -172,10 +172,10 @@ public class InGameUI : ContentMenu
             float boostValue = boostSmoothed;
             // Whole charges ready, clamped to 0..BoostMax. For example Boost 2.6 with BoostMax 3
             // gives 2 ready icons, and icon index 2 is the one charging.
-            int boostHalf = Mathf.Clamp(Mathf.FloorToInt(roo.Boost), 0, boostMax);
-            // Fraction of the charging icon to fill. With boostSmoothed 2.6 and boostHalf 2 this
+            int readyCharges = Mathf.Clamp(Mathf.FloorToInt(roo.Boost), 0, boostMax);
+            // Fraction of the charging icon to fill. With boostSmoothed 2.6 and readyCharges 2 this
             // is 0.6; while the smoothed value still lags below a new whole charge it is 0.
-            float boostDown = Mathf.Max(0, boostSmoothed - boostHalf) % 1;
+            float chargeProgress = Mathf.Max(0, boostSmoothed - readyCharges) % 1;
             // A NaN TimeSinceBoost counts as one full half-second elapsed, so the slide animation
             // is treated as finished.
             float boostingT = float.IsNaN(roo.TimeSinceBoost) ? 1 : roo.TimeSinceBoost / 0.5f;
@@ -185,11 +185,11 @@ public class InGameUI : ContentMenu
 
             // Only a rise in ready charges restarts the bubble timer; a drop just records the new
             // count so the next gain is detected.
-            if (previousBoost != boostHalf)
+            if (previousBoost != readyCharges)
             {
-                if (boostHalf > previousBoost)
+                if (readyCharges > previousBoost)
                     boostGainTime = Time.time;
-                previousBoost = boostHalf;
+                previousBoost = readyCharges;
             }
             float boostGainT = Time.time - boostGainTime;
 
@@ -240,14 +240,14 @@ public class InGameUI : ContentMenu
                         }
                     }
                     // The newest ready charge pops with a bubble scale right after it is gained.
-                    if (i == boostHalf - 1)
+                    if (i == readyCharges - 1)
                         padding = RectEx.ScaleAroundAnchor(padding, Easing.Bubble(boostGainT, 50, 0.00004f, 0.2f));
                     // Skip rects collapsed by the scale animations so no degenerate textures are
                     // drawn.
                     if (padding.width <= 1 || padding.height <= 1)
                         continue;
 
-                    if (i < boostHalf)
+                    if (i < readyCharges)
                     {
                         GUI.DrawTexture(padding, BoostReady);
                     }
@@ -255,11 +255,11 @@ public class InGameUI : ContentMenu
                     {
                         GUI.DrawTexture(padding, BoostCapacity);
 
-                        if (i == boostHalf)
+                        if (i == readyCharges)
                         {
                             // The shared material's progress is set just before each draw, so only
                             // the single charging icon uses it per pass.
-                            BoostProgressMaterial.SetFloat("_Progress", boostDown);
+                            BoostProgressMaterial.SetFloat("_Progress", chargeProgress);
                             Graphics.DrawTexture(padding, BoostCharging, BoostProgressMaterial);
                         }
                     }
