@@ -199,11 +199,11 @@ public class InGameUI : ContentMenu
             {
                 // While the fruit tutorial UI is active the boost row shifts left by up to 150
                 // pixels.
-                float mend = Game.GetTutorialUIActivation<FruitTutorial>(0.4f, 0.4f);
-                if (mend > 0)
+                float fruitActivation = Game.GetTutorialUIActivation<FruitTutorial>(0.4f, 0.4f);
+                if (fruitActivation > 0)
                 {
-                    float jumpActivation = Easing.PowerInOut(0, -150, 3, mend);
-                    area = RectEx.Offset(area, jumpActivation, 0);
+                    float shift = Easing.PowerInOut(0, -150, 3, fruitActivation);
+                    area = RectEx.Offset(area, shift, 0);
                 }
             }
 
