@@ -215,7 +215,7 @@ public class InGameUI : ContentMenu
                 // one position as a charge is spent.
                 for (int i = boosting ? -1 : 0; i < boostMax; ++i)
                 {
-                    Rect padding = layout.GetRect(i, 0);
+                    Rect iconRect = layout.GetRect(i, 0);
                     if (boosting)
                     {
                         if (i < boostMax - 1)
@@ -223,44 +223,44 @@ public class InGameUI : ContentMenu
                             // Slots ease from the next position back to their own, so the row
                             // slides as the spent charge leaves.
                             float t = Easing.PowerIn(1, 0, 2, Mathf.Clamp01(boostingT));
-                            Rect nextPadding = layout.GetRect(i, 1);
-                            padding = RectEx.Lerp(padding, nextPadding, t);
+                            Rect nextIconRect = layout.GetRect(i, 1);
+                            iconRect = RectEx.Lerp(iconRect, nextIconRect, t);
                         }
                         if (i == -1)
                         {
                             float t = Easing.PowerOut(1, 0, 2, Mathf.Clamp01(boostingT / 0.7f));
-                            padding = RectEx.ScaleAroundAnchor(padding, Vector2.one * Easing.BackEase(0, 1, 0.5f, t), new Vector2(0.5f, 0.5f));
+                            iconRect = RectEx.ScaleAroundAnchor(iconRect, Vector2.one * Easing.BackEase(0, 1, 0.5f, t), new Vector2(0.5f, 0.5f));
                         }
                         if (i == boostMax - 1)
                         {
                             // The last slot grows back in from zero size during the last 0.7 of
                             // the boost animation.
                             float t = Mathf.Clamp01(1 - (1 - boostingT) / 0.7f);
-                            padding = RectEx.ScaleAroundAnchor(padding, Vector2.one * Easing.PowerOut(0, 1, 1, t), new Vector2(0.5f, 0.5f));
+                            iconRect = RectEx.ScaleAroundAnchor(iconRect, Vector2.one * Easing.PowerOut(0, 1, 1, t), new Vector2(0.5f, 0.5f));
                         }
                     }
                     // The newest ready charge pops with a bubble scale right after it is gained.
                     if (i == readyCharges - 1)
-                        padding = RectEx.ScaleAroundAnchor(padding, Easing.Bubble(boostGainT, 50, 0.00004f, 0.2f));
+                        iconRect = RectEx.ScaleAroundAnchor(iconRect, Easing.Bubble(boostGainT, 50, 0.00004f, 0.2f));
                     // Skip rects collapsed by the scale animations so no degenerate textures are
                     // drawn.
-                    if (padding.width <= 1 || padding.height <= 1)
+                    if (iconRect.width <= 1 || iconRect.height <= 1)
                         continue;
 
                     if (i < readyCharges)
                     {
-                        GUI.DrawTexture(padding, BoostReady);
+                        GUI.DrawTexture(iconRect, BoostReady);
                     }
                     else
                     {
-                        GUI.DrawTexture(padding, BoostCapacity);
+                        GUI.DrawTexture(iconRect, BoostCapacity);
 
                         if (i == readyCharges)
                         {
                             // The shared material's progress is set just before each draw, so only
                             // the single charging icon uses it per pass.
                             BoostProgressMaterial.SetFloat("_Progress", chargeProgress);
-                            Graphics.DrawTexture(padding, BoostCharging, BoostProgressMaterial);
+                            Graphics.DrawTexture(iconRect, BoostCharging, BoostProgressMaterial);
                         }
                     }
                 }
