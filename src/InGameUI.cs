@@ -169,7 +169,6 @@ public class InGameUI : ContentMenu
             if (roo.Boost < boostSmoothed)
                 boostSmoothed = roo.Boost;
             int boostMax = roo.BoostMax;
-            float boostValue = boostSmoothed;
             // Whole charges ready, clamped to 0..BoostMax. For example Boost 2.6 with BoostMax 3
             // gives 2 ready icons, and icon index 2 is the one charging.
             int readyCharges = Mathf.Clamp(Mathf.FloorToInt(roo.Boost), 0, boostMax);
@@ -278,7 +277,7 @@ public class InGameUI : ContentMenu
         {
             if (ScoreFont != null && !Game.IsTutorialActive)
             {
-                GUIContent title = new GUIContent("" + Mathf.RoundToInt((float)Game.Score) + "m");
+                GUIContent title = new GUIContent("" + Mathf.RoundToInt(Game.Score) + "m");
 
                 Vector2 size = ScoreFont.Style.CalcSize(title);
                 Rect position = new Rect(scorePosition.xMax, scorePosition.center.y - size.y / 2, size.x, size.y);
