@@ -75,7 +75,7 @@ public class OptionsMenu : ContentMenu
                 if(this.scroller != null)
                 {
                     int n = Mathf.RoundToInt(this.scroller.ScrollN);
-                    if(n < 2)
+                    if(n < CreditCards - 1)
                         this.scroller.TargetScrollN = n + 1;
                     else
                         this.scroller.TargetScrollN = 0;
@@ -104,11 +104,10 @@ public class OptionsMenu : ContentMenu
         if (this.scroller == null) this.scroller = new UIScrollable { Separation = iw };
 
         // Any user scroll interaction restarts the wait, so auto-scroll does not fight the player.
-        if (this.scroller.NotifyEvent(mrect, 2f, IsActive))
+        if (this.scroller.NotifyEvent(mrect, CreditCards - 1, IsActive))
             this.AutoScrollTimer = this.AutoScrollWaitTime;
 
-        // The panel count here must agree with the n < 2 wrap limit in Update.
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < CreditCards; ++i)
             using (Group wg = new Group(mrect.Offset((i - this.scroller.ScrollN) * iw, 0)))
         {
             // Off-screen panels are skipped entirely, including their contents.
