@@ -101,10 +101,8 @@ public class ShopMenu : ContentMenu {
         float alpha = (targetIndex == i ? Mathf.Clamp01(scroller.TargetLerp) : 0);
 
         if (targetIndex == i) {
-          float highlightAlpha = alpha;
-
           using (var color = new UIUtility.GUIColor(new Color(0.88f, 0.88f, 0.88f))) {
-            using (var aa = new UIUtility.GUIAlpha(highlightAlpha * this.GetActivationLerp(0.3f, 0.5f))) {
+            using (var aa = new UIUtility.GUIAlpha(alpha * this.GetActivationLerp(0.3f, 0.5f))) {
               Rect highlightRect = this.UIResources.GetButtonRect(rect, i, numUnlocks);
               // The highlight grows upward from 12 to 70 pixels above the window bottom as the
               // menu activates, and reaches one pixel under the button.
@@ -155,7 +153,7 @@ public class ShopMenu : ContentMenu {
 
       // Each scroller slot sits one separation apart, shifted by the current offset; pages off
       // screen are skipped.
-      float pos = (float)i - scroller.ItemOffset;
+      float pos = i - scroller.ItemOffset;
       using (var group = new UIUtility.Group(bounds.Offset(pos * separation, 0))) {
         if (!ScreenExt.Bounds.Overlaps(group)) {
           continue;
