@@ -87,12 +87,12 @@ public class ShopMenu : ContentMenu {
     int targetIndex = scroller.TargetIndex;
 
     using (var group = new UIUtility.Group(rect)) {
-      int numUnlocks = products.Count;
+      int buttonCount = products.Count;
       if (restoreButton) {
         // The restore button takes an extra slot only when the laid-out row would run past the
         // right screen edge.
-        if (this.UIResources.GetButtonRect(rect, numUnlocks, numUnlocks).xMax > ScreenExt.width) {
-          numUnlocks++;
+        if (this.UIResources.GetButtonRect(rect, buttonCount, buttonCount).xMax > ScreenExt.width) {
+          buttonCount++;
         }
       }
       for (int i = 0; i < products.Count; i++) {
@@ -103,7 +103,7 @@ public class ShopMenu : ContentMenu {
         if (targetIndex == i) {
           using (var color = new UIUtility.GUIColor(new Color(0.88f, 0.88f, 0.88f))) {
             using (var aa = new UIUtility.GUIAlpha(alpha * this.GetActivationLerp(0.3f, 0.5f))) {
-              Rect highlightRect = this.UIResources.GetButtonRect(rect, i, numUnlocks);
+              Rect highlightRect = this.UIResources.GetButtonRect(rect, i, buttonCount);
               // The highlight grows upward from 12 to 70 pixels above the window bottom as the
               // menu activates, and reaches one pixel under the button.
               highlightRect = Rect.MinMaxRect(highlightRect.xMin, bounds.yMax - Mathf.Lerp(12f, 70f, this.GetActivationLerp(0.4f, 0f)), highlightRect.xMax, highlightRect.yMax + 1f);
@@ -120,13 +120,13 @@ public class ShopMenu : ContentMenu {
           }
         }
 
-        var unlock = products[i];
+        var product = products[i];
 
         // Assumes every product's Button is a FruitButton; any other type gives null and fails on
         // the next line.
-        var fruit = unlock.Button as FruitButton;
+        var fruit = product.Button as FruitButton;
         string label = fruit.ShortName;
-        if (DrawButton(this.UIResources.GetButtonRect(rect, i, numUnlocks), i * 0.15f,
+        if (DrawButton(this.UIResources.GetButtonRect(rect, i, buttonCount), i * 0.15f,
             fruit.Icon,
             label,
             ButtonAnimation, 16f, true, 0f)) {
@@ -149,7 +149,7 @@ public class ShopMenu : ContentMenu {
 
       // Item.Index must be within the product list, which relies on the count matching the one
       // given to the scroller.
-      var unlock = products[item.Index];
+      var product = products[item.Index];
 
       // Each scroller slot sits one separation apart, shifted by the current offset; pages off
       // screen are skipped.
@@ -163,7 +163,7 @@ public class ShopMenu : ContentMenu {
         while (animationResults.IsVisible) {
           this.UIResources.WindowFrame.Draw(group);
           using (group) {
-            DrawWindowContents(group, unlock);
+            DrawWindowContents(group, product);
           }
           animationResults.Dispose();
         }
