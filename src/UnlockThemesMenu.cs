@@ -118,7 +118,7 @@ public class UnlockThemesMenu : ContentMenu {
     int across = this.ArrangeCount(unit, new Vector2(rect.width, rect.height * 0.8f), items.Length);
     // Rows needed for all items, rounded up; e.g. 7 items 3 across gives 3 rows.
     int down = Mathf.CeilToInt((float)items.Length / across);
-    Rect rlock = UIUtility.Anchor(RectEx.MinMaxNormalised(rect, 0f, 0.7f, 1f, 1f), Vector2.Scale(unit, new Vector2(across, down)), UIScale.UniformOrNone, new Vector2(0.5f, 0.3f));
+    Rect gridRect = UIUtility.Anchor(RectEx.MinMaxNormalised(rect, 0f, 0.7f, 1f, 1f), Vector2.Scale(unit, new Vector2(across, down)), UIScale.UniformOrNone, new Vector2(0.5f, 0.3f));
 
     ThemeConfig currentTheme = this.ThemeManager != null ? this.ThemeManager.CurrentTheme : null;
 
@@ -131,12 +131,12 @@ public class UnlockThemesMenu : ContentMenu {
       int col = i % across;
       int row = i / across;
 
-      Rect rproduct = RectEx.MinMaxNormalised(rlock, (float)col / (float)across, (float)row / (float)down, (float)(col + 1) / (float)across, (float)(row + 1) / (float)down);
+      Rect tileRect = RectEx.MinMaxNormalised(gridRect, (float)col / across, (float)row / down, (float)(col + 1) / across, (float)(row + 1) / down);
 
       float animationDelay = this.IsActive ? i * 0.15f + 0.5f : 0f;
-      rproduct = RectEx.OffsetN(rproduct, 0, Easing.PowerOut(1.5f, 0f, 4f, this.GetActivationLerp(0.4f, animationDelay * 0.3f)));
+      tileRect = RectEx.OffsetN(tileRect, 0, Easing.PowerOut(1.5f, 0f, 4f, this.GetActivationLerp(0.4f, animationDelay * 0.3f)));
 
-      using (var animationResults = this.WithAnimation(rproduct, null, animationDelay)) {
+      using (var animationResults = this.WithAnimation(tileRect, null, animationDelay)) {
         Rect finalRect = animationResults.Rect; // remove variable capture
 
         if (!animationResults.IsVisible || GUI.color.a < 0.1f)
