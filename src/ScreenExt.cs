@@ -33,10 +33,10 @@ public class ScreenExt : IDisposable
     public static Rect Bounds { get { return Current != null ? Current.bounds : new Rect(0, 0, Screen.width, Screen.height); } }
     public static float OffsetX { get { return Current != null ? Current.bounds.x : 0f; } }
     public static float OffsetY { get { return Current != null ? Current.bounds.y : 0f; } }
-    public static float Width { get { return Current != null ? Current.bounds.width : (float)Screen.width; } }
-    public static float Height { get { return Current != null ? Current.bounds.height : (float)Screen.height; } }
-    public static float width { get { return Current != null ? Current.bounds.width : (float)Screen.width; } }
-    public static float height { get { return Current != null ? Current.bounds.height : (float)Screen.height; } }
+    public static float Width { get { return Current != null ? Current.bounds.width : Screen.width; } }
+    public static float Height { get { return Current != null ? Current.bounds.height : Screen.height; } }
+    public static float width { get { return Current != null ? Current.bounds.width : Screen.width; } }
+    public static float height { get { return Current != null ? Current.bounds.height : Screen.height; } }
     public static Vector2 Size { get { return Current != null ? new Vector2(Current.bounds.width, Current.bounds.height) : new Vector2(Screen.width, Screen.height); } }
 
     public void Dispose()
