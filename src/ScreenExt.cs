@@ -105,8 +105,7 @@ public class ScreenExt : IDisposable
         {
             // The scale is relative to an 800x480 reference, and the smaller ratio wins so both
             // axes fit. For 1920x1080: min(2.25, 2.4) = 2.25.
-            float dpi = Mathf.Min(Screen.height / 480f, Screen.width / 800f);
-            return dpi;
+            return Mathf.Min(Screen.height / 480f, Screen.width / 800f);
         }
     }
 
