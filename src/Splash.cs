@@ -35,12 +35,12 @@ public class Splash : MonoBehaviour
         float scalex = 0.1f + ((x * x) / (x * x + 0.3f));
         float scaley = (y * Mathf.Max(2 - y, 0)) * (2 - y) + y / ((y * y) * 10 + 0.05f) / 1.5f;
         // Alpha fades to zero once y reaches √2.
-        float color = Mathf.Clamp(1 - ((y * y) / 2), 0, 1) * alpha;
+        float opacity = Mathf.Clamp(1 - ((y * y) / 2), 0, 1) * alpha;
 
         transform.localScale = new Vector3(scalex * xsScale, scaley * scaley * ysScale + yOff, 1);
         // The position scales with localScale, so the splash sits 0.4 of its height above the
         // origin plus its arc.
         transform.localPosition = Vector3.Scale(new Vector3(0, 0.4f + localPositionY, 0), transform.localScale);
-        GetComponent<Renderer>().material.color = new Color(1, 1, 1, color);
+        GetComponent<Renderer>().material.color = new Color(1, 1, 1, opacity);
 	}
 }
