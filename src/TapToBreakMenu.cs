@@ -46,8 +46,8 @@ public class TapToBreakMenu : ContentMenu {
         labelOffset = Easing.PowerOut(100f, 0f, 4, Mathf.Clamp01(lerp * 1.6f));
       }
       else {
-        float desiredScaleLerp = this.GetActivationLerp(0.3f, 0f);
-        labelOffset = Easing.PowerOut(100f, 0f, 4, Mathf.Clamp01(desiredScaleLerp * 1.6f));
+        float lerp = this.GetActivationLerp(0.3f, 0f);
+        labelOffset = Easing.PowerOut(100f, 0f, 4, Mathf.Clamp01(lerp * 1.6f));
       }
 
       // Every 5 seconds the label wobbles for half a second: two full cosine cycles, scale between
