@@ -233,10 +233,10 @@ public class AlphaAnimation : UIAnimation {
 
 
   public override void Animate(ref AnimationResults res, float lerp) {
-    float go = Mathf.Lerp(this.From, this.To, this.EasedValue(lerp));
+    float alpha = Mathf.Lerp(this.From, this.To, this.EasedValue(lerp));
 
     // Multiplied, so stacked alpha animations compound.
-    res.Alpha *= go;
+    res.Alpha *= alpha;
     base.Animate(ref res, lerp);
   }
 }
