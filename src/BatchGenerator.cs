@@ -97,8 +97,6 @@ public class BatchGenerator
         {
             return;
         }
-        
-        var ob = mdl;
 
         foreach (var batch in mdl.Batches)
         {
@@ -115,16 +113,16 @@ public class BatchGenerator
             }
         }
 
-        for (int i = 0; i < ob.Vertices.Length; ++i)
+        for (int i = 0; i < mdl.Vertices.Length; ++i)
         {
-            var vertex = ob.Vertices[i];
+            var vertex = mdl.Vertices[i];
             if (mirror)
             {
                 vertex.x *= -1;
             }
             vertex += offset;
             Vertices.Add(vertex);
-            TexCoords.Add(ob.TexCoords[i]);
+            TexCoords.Add(mdl.TexCoords[i]);
         }
     }
 
