@@ -45,7 +45,7 @@ public class FollowerAnimal : MonoBehaviour
 	{
 		if (AnimalVisuals != null) { Destroy(AnimalVisuals.gameObject); AnimalVisuals = null; }
 
-		AnimalVisuals = Object.Instantiate(prefab) as AnimalVisuals;
+		AnimalVisuals = Object.Instantiate(prefab);
 
 		AnimalVisuals.transform.parent        = this.transform;
 		AnimalVisuals.transform.localPosition = new Vector3(0f, 0.5f);
