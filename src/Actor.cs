@@ -175,19 +175,19 @@ public class Actor : MonoBehaviour
 	/// </summary>
 	public static void DoAir(IslandCollection islands, ref Vector2 position, Vector2 velocity, ref float timeLeft, float radius, out Island hitIsland, out Vector2 hitNormal, out bool? hitWater)
 	{
-		Vector2 deltaVelocity = velocity * timeLeft;
+		Vector2 displacement = velocity * timeLeft;
 
-		float hitAmount = islands.RayCast(position, deltaVelocity, radius, out hitIsland, out hitNormal);
+		float hitAmount = islands.RayCast(position, displacement, radius, out hitIsland, out hitNormal);
 
 		// A negative ray cast result is treated as touching already, so no movement happens.
 		if (hitAmount < 0f) { hitAmount = 0f; }
 
 		bool wasInWater  = position.y < global::Water.WaterHeight;
-		bool willBeInWater = (position + deltaVelocity * hitAmount).y < global::Water.WaterHeight;
+		bool willBeInWater = (position + displacement * hitAmount).y < global::Water.WaterHeight;
 
 		if (wasInWater != willBeInWater)
 		{
-			float waterAmount = (global::Water.WaterHeight - position.y) / deltaVelocity.y;
+			float waterAmount = (global::Water.WaterHeight - position.y) / displacement.y;
 
 			if (waterAmount < 0f || waterAmount > hitAmount)
 			{
@@ -205,7 +205,7 @@ public class Actor : MonoBehaviour
 			hitWater = null;
 		}
 
-		position += deltaVelocity * hitAmount;
+		position += displacement * hitAmount;
 		// hitAmount is the fraction of the step taken, so that fraction of the time is spent.
 		timeLeft -= hitAmount * timeLeft;
 
