@@ -55,9 +55,9 @@ public class CombineChildren : MonoBehaviour
             }
             // Child-to-world followed by world-to-this-object puts the vertices in this object's
             // local space.
-            Matrix4x4 ttransform = transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
+            Matrix4x4 childToLocal = transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
             // Only positions and the first UV set are carried over.
-            vertices.AddRange(mesh.vertices.Select(v => ttransform.MultiplyPoint3x4(v)).ToArray());
+            vertices.AddRange(mesh.vertices.Select(v => childToLocal.MultiplyPoint3x4(v)).ToArray());
             texCoords.AddRange(mesh.uv);
             // The source is hidden so its geometry is not drawn twice.
             renderer.enabled = false;
