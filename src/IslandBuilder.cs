@@ -98,7 +98,7 @@ public class IslandBuilder : MonoBehaviour {
 	public static Pool<PlacedObstacle> PlacedObstaclePool = new Pool<PlacedObstacle>();
 	public static Pool<PlacedExtra> PlacedExtraPool = new Pool<PlacedExtra>();
 
-	public Island EmptyIslandPefab;
+	public Island EmptyIslandPrefab;
 	public float FlatBias = .5f;
 	public List<IslandVertex> Surface = new List<IslandVertex>();
 	public List<IslandVertex> Underside = new List<IslandVertex>();
@@ -503,7 +503,7 @@ public class IslandBuilder : MonoBehaviour {
 		}
 
 		// Generate island object
-		Island island = Instantiate(EmptyIslandPefab).GetComponent<Island>();
+		Island island = Instantiate(EmptyIslandPrefab).GetComponent<Island>();
 		island.Points = points;
 		island.NotifyChanged(Island.ChangedFlags.All);
 		island.Pathing = nodes;

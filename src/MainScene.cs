@@ -568,7 +568,7 @@ public class MainScene
 
 		// The start island runs from x -20 to 10 at height 0.
 		var builder = Make<IslandBuilder>("Start Island Builder");
-		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.EmptyIslandPrefab = scene.IslandPrefab;
 		builder.AddSurfaceVertex(0, 0);
 		builder.AddSurfaceVertex(30, 0);
 		scene.StartIsland = builder.Finish(new Vector2(-20f, 0f)).Island;
@@ -882,7 +882,7 @@ public class MainScene
 	static IslandBuilder RandomIslandBuilder(MainScene scene, Transform parent, DecorationTable decorations)
 	{
 		var builder = Make<IslandBuilder>("Builder", parent);
-		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.EmptyIslandPrefab = scene.IslandPrefab;
 		builder.AutoSurface = true;
 		builder.AutoSurfaceYStartMin = -1;
 		builder.AutoSurfaceYStartMax = 1;
@@ -898,7 +898,7 @@ public class MainScene
 	static T Tutorial<T>(MainScene scene, string name, UIStyle quoteStyle) where T : BaseTutorial
 	{
 		var builder = Make<IslandBuilder>(name, scene.Composer.transform);
-		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.EmptyIslandPrefab = scene.IslandPrefab;
 		var tutorial = builder.gameObject.AddComponent<T>();
 		tutorial.QuoteStyle = quoteStyle;
 		return tutorial;

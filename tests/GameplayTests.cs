@@ -168,7 +168,7 @@ public class GameplayTests
 		scene.Composer.EndRound();
 		scene.IslandCollection.BeginRound(Hero.transform);
 		var builder = new GameObject("Builder").AddComponent<IslandBuilder>();
-		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.EmptyIslandPrefab = scene.IslandPrefab;
 		builder.AddSurfaceVertex(0, 0);
 		builder.AddSurfaceVertex(6, 0);
 		Island wall = builder.Finish(new Vector2(scene.StartIsland.RightX + 1.5f, scene.StartIsland.Position.y + scene.StartIsland.Bounds.yMax + 3f)).Island;

@@ -10,7 +10,7 @@ public class IslandTests
 	Island Build(params DecorationTable[] decorations)
 	{
 		var builder = new GameObject("Builder").AddComponent<IslandBuilder>();
-		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.EmptyIslandPrefab = scene.IslandPrefab;
 		builder.DecorationTables = decorations;
 		builder.AutomaticallyDecorate = decorations.Length > 0;
 		builder.AddSurfaceVertex(0, 0);
@@ -162,7 +162,7 @@ public class IslandTests
 	public void RipplesRingAnIslandWhoseEndsDipUnderTheWater()
 	{
 		var builder = new GameObject("Builder").AddComponent<IslandBuilder>();
-		builder.EmptyIslandPefab = scene.IslandPrefab;
+		builder.EmptyIslandPrefab = scene.IslandPrefab;
 		builder.AddSurfaceVertex(0, -3);
 		builder.AddSurfaceVertex(2, -1);
 		builder.AddSurfaceVertex(4, -1);
