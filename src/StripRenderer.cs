@@ -123,12 +123,12 @@ public class StripRenderer {
 		if (strip.SubdivXEnd == -1)
 			strip.SubdivXEnd = Math.Max(Mathf.CeilToInt(SubdivXAtDepth(strip.DepthEnd)), 2);
 
-		GenerateStirpGeometry(strip);
+		GenerateStripGeometry(strip);
 		Strips.Add(strip);
 		return strip;
 	}
 
-	public void GenerateStirpGeometry(Strip strip) {
+	public void GenerateStripGeometry(Strip strip) {
 		float widthStart = GetWidthAt(strip.DepthStart);
 		float widthEnd = GetWidthAt(strip.DepthEnd);
 

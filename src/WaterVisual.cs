@@ -107,11 +107,11 @@ public class WaterVisual : MonoBehaviour {
 		FrontMaterial.SetColor("_Color", Config.FaceGradient);
 
 		if (stripRenderer != null) {
-			stripRenderer.GenerateStirpGeometry(Background);
-			stripRenderer.GenerateStirpGeometry(Midground);
-			stripRenderer.GenerateStirpGeometry(Foreground);
-			stripRenderer.GenerateStirpGeometry(Front);
-			stripRenderer.GenerateStirpGeometry(Stripe);
+			stripRenderer.GenerateStripGeometry(Background);
+			stripRenderer.GenerateStripGeometry(Midground);
+			stripRenderer.GenerateStripGeometry(Foreground);
+			stripRenderer.GenerateStripGeometry(Front);
+			stripRenderer.GenerateStripGeometry(Stripe);
 		}
 
 		water_needUpdate = true;
