@@ -331,7 +331,7 @@ public class IslandBuilder : MonoBehaviour {
 		float requiredMargin = obstacle.Margin * 2;
 		var placementRanges = new List<PlacementRange>();
 
-		float x0 = Surface[Surface.Count - 1].X;
+		float surfaceEnd = Surface[Surface.Count - 1].X;
 		float current = 0;
 
 		for (int i = 0; i < Obstacles.Count; ++i) {
@@ -342,7 +342,7 @@ public class IslandBuilder : MonoBehaviour {
 
 			// Calculate the end of the current placement
 			float end = placed.Position.x - placed.Prefab.Margin;
-			if (end > x0) end = x0;
+			if (end > surfaceEnd) end = surfaceEnd;
 
 			// From the previous checkpoint to the end of this placement is available, add a placement range
 			if (end - current >= requiredMargin) {
@@ -356,14 +356,14 @@ public class IslandBuilder : MonoBehaviour {
 			current = Mathf.Max(current, placed.Position.x + placed.Prefab.Margin);
 
 			// No more placements are possible, break the loop
-			if (current > x0) break;
+			if (current > surfaceEnd) break;
 		}
 
 		// If it's possible to fit between the last checkpoint and the end of the island, add that as a placement range as well
-		if (x0 - current >= requiredMargin) {
+		if (surfaceEnd - current >= requiredMargin) {
 			placementRanges.Add(new PlacementRange {
 				Start = current,
-				End = x0
+				End = surfaceEnd
 			});
 		}
 
@@ -377,27 +377,26 @@ public class IslandBuilder : MonoBehaviour {
 		// Check the height, select the placement height (min or max depending on gravity direction)
 		// and place
 		int width = Mathf.Clamp(Mathf.RoundToInt(obstacle.PlacementWidth), 2, 5);
-		float? leftmost = null;
-		float? rightmost = null;
+		float? lowest = null;
+		float? highest = null;
 
 		for (int i = 0; i < width; ++i) {
 			float t = i / (float)(width - 1);
-			// Holds an X sample, despite its name.
-			float y = Mathf.Lerp(xf - obstacle.PlacementWidth * .5f, xf + obstacle.PlacementWidth * .5f, t);
+			float x = Mathf.Lerp(xf - obstacle.PlacementWidth * .5f, xf + obstacle.PlacementWidth * .5f, t);
 
 			// Check heights
-			float sy = GetSurfaceY(y);
+			float sy = GetSurfaceY(x);
 
-			if (leftmost == null || sy < leftmost.Value) {
-				leftmost = sy;
+			if (lowest == null || sy < lowest.Value) {
+				lowest = sy;
 			}
-			if (rightmost == null || sy > rightmost.Value) {
-				rightmost = sy;
+			if (highest == null || sy > highest.Value) {
+				highest = sy;
 			}
 		}
 
 		// PlaceUpwards takes the highest sampled surface Y, otherwise the lowest.
-		float? f = obstacle.PlaceUpwards ? rightmost : leftmost;
+		float? f = obstacle.PlaceUpwards ? highest : lowest;
 		float py = f != null ? f.Value : 0;
 
 		// Add obstacle
