@@ -188,13 +188,13 @@ public class Island : MonoBehaviour
             var bY = Mathf.Lerp(a.y, b.y, t);
             //this is how far the point is from this border,
             //using dy
-            var distSq = Mathf.Abs(from.y - bY);
+            var dist = Mathf.Abs(from.y - bY);
 
             //is currently a better result
-            if (distSq < minDist)
+            if (dist < minDist)
             {
                 res = Vector2.Lerp(a, b, t);
-                minDist = distSq;
+                minDist = dist;
                 id = i;
                 lerp = t;
             }
