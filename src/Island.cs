@@ -117,16 +117,16 @@ public class Island : MonoBehaviour
         id = -1;
         lerp = 0;
 
-        var res = Points[0].ToVector2();
+        var res = Points[0];
         var minDistSq = float.MaxValue;
 
         //iterate each point
         for (int i = 0; i < Points.Length; i++)
         {
-            var distSq = (Points[i].ToVector2() - from).SqrMagnitude();
+            var distSq = (Points[i] - from).SqrMagnitude();
             if (distSq < minDistSq)
             {
-                res = Points[i].ToVector2();
+                res = Points[i];
                 minDistSq = distSq;
                 id = i;
             }
@@ -169,14 +169,14 @@ public class Island : MonoBehaviour
         id = -1;
         lerp = 0;
 
-        var res = Points[0].ToVector2();
+        var res = Points[0];
         var minDist = float.MaxValue;
         
         //iterate each edge
         for (int i = 0; i < Points.Length; i++)
         {
-            var a = Points[i].ToVector2();
-            var b = Points[i + 1 == Points.Length ? 0 : i + 1].ToVector2();
+            var a = Points[i];
+            var b = Points[i + 1 == Points.Length ? 0 : i + 1];
 
             //check if from is outside this edge's x domain
             if ((a.x < from.x) == (b.x < from.x))
