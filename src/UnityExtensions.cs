@@ -15,11 +15,6 @@ public static class UnityExtensions
 		return v.normalized;
 	}
 
-	public static Vector2 ToVector2(this Vector2 v)
-	{
-		return v;
-	}
-
 	public static float LengthSquared(this Vector2 v)
 	{
 		return v.sqrMagnitude;
