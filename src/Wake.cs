@@ -44,8 +44,6 @@ public class Wake : MonoBehaviour {
 				var pos1 = positions[i - 1];
 				var pos2 = positions[i];
 
-				var diff = pos2 - pos1;
-
 				pos2 = Vector3.Lerp(pos2, (pos1 + Vector3.forward * 0.2f * Mathf.Sin(Time.time * 10 - (i * 0.3f))), Time.deltaTime * 10);
 
 				positions[i] = pos2;
