@@ -33,8 +33,6 @@ public class ThemeManager : MonoBehaviour {
 		var savedThemeName = SyncedPlayerPrefs.GetString(CurrentThemePrefName, string.Empty);
 		var themes = GetComponentsInChildren<ThemeConfig>();
 
-		var defaultTheme = CurrentTheme;
-
 		if (!string.IsNullOrEmpty(savedThemeName)) {
 			foreach (var theme in themes) {
 				if (theme.Name == savedThemeName)
