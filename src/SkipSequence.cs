@@ -34,10 +34,8 @@ public class SkipSequence : Sequence {
 				float t = (i + 1) / (float)(spawns + 1);
 				float x = Mathf.Lerp(this.skipStart, skipEnd, t);
 
-				float height = this.SpawnHeight;
-				
 				if (this.SpawnPrefab != null) {
-					this.SpawnPrefab.Place(res.Island, new Vector2(x, height) - res.Island.Position);
+					this.SpawnPrefab.Place(res.Island, new Vector2(x, this.SpawnHeight) - res.Island.Position);
 				}
 			}
 		}
