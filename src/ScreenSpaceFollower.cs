@@ -12,6 +12,6 @@ public class ScreenSpaceFollower : MonoBehaviour
         Camera cam = Camera.main;
         // ScreenX and ScreenY are viewport coordinates (0..1), and Distance is depth from the
         // camera. A main camera must exist.
-        transform.position = (Vector3)cam.ViewportToWorldPoint(new Vector3(ScreenX, ScreenY, Distance)) + Offset;
+        transform.position = cam.ViewportToWorldPoint(new Vector3(ScreenX, ScreenY, Distance)) + Offset;
     }
 }
