@@ -70,8 +70,8 @@ public class Wind : MonoBehaviour {
 
 		// Peaks at widthProg 0.5, where (0.5*0.5)/0.25 gives full white, and falls to 0 at either
 		// end.
-		var fake = (1-widthProg)*widthProg;
-		LineRenderer.SetColors(Color.clear, Color.white * (fake / 0.25f));
+		var fade = (1-widthProg)*widthProg;
+		LineRenderer.SetColors(Color.clear, Color.white * (fade / 0.25f));
 	}
 
 	private void Respawn() {
