@@ -17,13 +17,13 @@ public class InterstitialManager : MonoBehaviour {
 	public int AdAttempts;
 	public int AdAttemptsSinceView;
 
-	public string AndroidInterstitualId;
-	public string iOSInterstitualId;
+	public string AndroidInterstitialId;
+	public string iOSInterstitialId;
 	
 	private const string LastAdTimeKey = "LastAdTime";
 	private const string AdAttemptsKey = "AdAttempts";
 
-	private InterstitialAd interstitual;
+	private InterstitialAd interstitial;
 
 	public bool CanShowAds { get { return Shop.PurchaseCount == 0; } }
 
@@ -37,8 +37,8 @@ public class InterstitialManager : MonoBehaviour {
 		// Starts halfway, so the first ad of a session needs only half the usual attempts.
 		AdAttemptsSinceView = AttemptsBetweenViews / 2;
 
-		interstitual = new InterstitialAd(AndroidInterstitualId);
-		Ads.TrackInterstitial(interstitual);
+		interstitial = new InterstitialAd(AndroidInterstitialId);
+		Ads.TrackInterstitial(interstitial);
 	}
 
 	protected void OnEnable()
@@ -66,7 +66,7 @@ public class InterstitialManager : MonoBehaviour {
 
 	public void Load()
 	{
-		interstitual.LoadAd(new AdRequest.Builder().Build());
+		interstitial.LoadAd(new AdRequest.Builder().Build());
 	}
 
 	public bool TryShowAd()
@@ -114,14 +114,14 @@ public class InterstitialManager : MonoBehaviour {
 		PlayerPrefs.SetString(LastAdTimeKey, LastAdTime.ToString());
 		PlayerPrefs.Save();
 
-		ShowInterstitual();
+		ShowInterstitial();
 
 		return true;
 	}
 
-	private void ShowInterstitual()
+	private void ShowInterstitial()
 	{
-		interstitual.Show();
+		interstitial.Show();
 		NotifyAdViewed();
 		// Requests the next ad right after showing so one is ready for a later attempt.
 		Load();

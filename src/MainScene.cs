@@ -93,7 +93,7 @@ public class MainScene
 		ads.AttemptsBeforeFirstAd = 3;
 		ads.SecondsBetweenAds = 120;
 		ads.LoadRetryCooldown = 30f;
-		ads.AndroidInterstitualId = ads.iOSInterstitualId = "interstitial";
+		ads.AndroidInterstitialId = ads.iOSInterstitialId = "interstitial";
 		scene.InGameUI.Interstitials = ads;
 		go.SetActive(true);
 	}
